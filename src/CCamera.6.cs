@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Runtime.InteropServices;
+
+namespace SyviRel
+{
+	/// <summary>
+	/// Summary description for CCamera.
+	/// </summary>
+	public partial class CCamera
+	{
+		#region Inner class that listens for GEV events
+
+		private partial class GEVEventWork
+		{
+			public IntPtr GEVEventCondition = IntPtr.Zero;
+			public IntPtr CameraHandle = IntPtr.Zero;
+			public bool EnableThread = true;
+
+			public void GEVEventThread()
+			{
+				Jai_FactoryWrapper.ECondWaitResult WaitResult = Jai_FactoryWrapper.ECondWaitResult.WaitError;
+				Jai_FactoryWrapper.DeviceEventData EventData;
+				IntPtr hEvent;
+				uint size;
+
+				// Create the condition the event is signalled on
+				if ( GEVEventCondition == IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CreateCondition( ref GEVEventCondition );
+
+				// Registration uses the outer camera's handle, not this object's CameraHandle
+				// field, so camera must be set before the thread starts.
+				Jai_FactoryWrapper.J_Camera_RegisterEvent( camera.CameraHandle, Jai_FactoryWrapper.EDeviceEventType.GEV_EVENT_CMD, GEVEventCondition, out hEvent );
+
+				// EnableThread is polled only between waits, so a stop request takes effect within
+				// about one second.
+				while ( EnableThread )
+				{
+					// Wait up to a second so the thread can be stopped
+					if ( Jai_FactoryWrapper.J_Event_WaitForCondition( GEVEventCondition, 1000, ref WaitResult ) == Jai_FactoryWrapper.EFactoryError.Success )
+					{
+						if ( WaitResult == Jai_FactoryWrapper.ECondWaitResult.WaitSignal )
+						{
+							// The size is reset before each call because it is passed by reference
+							// and may be overwritten.
+							size = (uint)Marshal.SizeOf( typeof( Jai_FactoryWrapper.DeviceEventData ) );
+							if ( Jai_FactoryWrapper.J_Event_GetData( hEvent, out EventData, ref size ) == Jai_FactoryWrapper.EFactoryError.Success
+								&& EnableThread && camera != null )
+							{
+								// Only the reported length is copied, so handlers never see bytes
+								// beyond the event payload.
+								byte[] Data = new byte[(int)EventData.GEV_EVENT_CMD_EventDataLength];
+								Array.Copy( EventData.GEV_EVENT_CMD_EventData, Data, (int)EventData.GEV_EVENT_CMD_EventDataLength );
+								camera.HandleGEVEvent( camera, EventData.GEV_EVENT_CMD_EventID, EventData.GEV_EVENT_CMD_StreamChannelIndex, EventData.GEV_EVENT_CMD_BlockID, EventData.GEV_EVENT_CMD_Timestamp, Data );
+							}
+						}
+					}
+
+					// Signal again if there are still events waiting in the queue
+					Jai_FactoryWrapper.EventInfoData EventInfo;
+					size = (uint)Marshal.SizeOf( typeof( Jai_FactoryWrapper.EventInfoData ) );
+					// This check runs on every pass, even after a timeout, so queued events are
+					// drained one per loop without waiting for the next signal.
+					if ( Jai_FactoryWrapper.J_Event_GetInfo( hEvent, Jai_FactoryWrapper.EEventInfoID.NUM_ENTRYS_IN_QUEUE, out EventInfo, ref size ) == Jai_FactoryWrapper.EFactoryError.Success
+						&& EventInfo.NumEntriesInQueue != 0 )
+					{
+						Jai_FactoryWrapper.J_Event_SignalCondition( GEVEventCondition );
+					}
+				}
+
+				// Cleanup runs only after the loop exits, and the condition is closed last because
+				// the event was registered against it.
+				Jai_FactoryWrapper.J_Camera_UnRegisterEvent( camera.CameraHandle, Jai_FactoryWrapper.EDeviceEventType.GEV_EVENT_CMD );
+				Jai_FactoryWrapper.J_Event_Close( hEvent );
+
+				if ( GEVEventCondition != IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CloseCondition( GEVEventCondition );
+
+				// The owner can wait on this signal to know the event has been unregistered and
+				// the handles are closed.
+				camera.GEVEventEvent.Set();
+			}
+		}
+
+		#endregion  // inner class for GEV events
+
+		#region Inner classes that describe a script
+
+		private class ScriptWork
+		{
+			public IntPtr CameraHandle = IntPtr.Zero;
+			public bool EnableThread = true;
+			public CCamera camera;
+			public bool ScriptDone = false;
+			public int Progress = 0;
+			public AutoResetEvent KillEvent = new AutoResetEvent(false);
+			public object LastCommandLockObject = new object();
+			public Command LastCommand;
+			public Script script;
+
+			/// <summary>
+			/// Each command is run once in order, and ScriptDone is set after one full pass, so the
+			/// outer loop never repeats the script.
+			/// </summary>
+			public void ScriptThread()
+			{
+				ScriptDone = false;
+
+				// Do while there are commands left in the script and have not been previously
+				// killed
+				while ( EnableThread && !ScriptDone )
+				{
+					// Loop through all commands.
+					int NumCommand = 0;
+					foreach ( Command command in script.CommandList )
+					{
+						try
+						{
+							// Feature names are matched without regard to case. A parse error in a
+							// sleep or acquisition argument escapes this try, so it ends the
+							// thread.
+							if ( command.FeatureName.ToUpper().Equals("#SLEEP") )
+							{
+								// Sleep command.
+								Thread.Sleep( int.Parse(command.FeatureValue) );
+							}
+							else if ( command.FeatureName.ToUpper().Equals("#STARTIMAGEACQUISITION") )
+							{
+								// Use the camera specific acquisition method
+								if ( camera == null || camera.IsOpen == false )
+									continue;
+
+								// The value must be exactly two comma-separated items, a bool and
+								// a uint, for example "true,10". Any other count skips the
+								// command.
+								string[] args = command.FeatureValue.Split(new char[]{','});
+								if ( args.Length != 2 )
+									continue;
+
+								camera.StartImageAcquisition( bool.Parse(args[0]), uint.Parse(args[1]) );
+								lock ( LastCommandLockObject )
+								{
+									LastCommand = command;
+								}
+							}
+							else if ( command.FeatureName.ToUpper().Equals("#STOPIMAGEACQUISITION") )
+							{
+								// Use the camera specific acquisition method
+								if ( camera == null || camera.IsOpen == false )
+									continue;
+
+								camera.StopImageAcquisition();
+								lock ( LastCommandLockObject )
+								{
+									LastCommand = command;
+								}
+							}
+							else if ( camera != null && camera.IsOpen )
+							{
+								// LastCommand is locked because another thread reads it to follow
+								// how far the script has run.
+								lock ( LastCommandLockObject )
+								{
+									// Save the last command executed in case
+									// the application wants to know when this
+									// command was reached
+									LastCommand = command;
+								}
+
+								// Nodes can specify a string to assign to them
+								CNode Node = camera.GetNode( command.FeatureName );
+								if ( Node != null )
+								{
+									try
+									{
+										// Commands can be specified as a non empty string
+										if ( Node.NodeType == Jai_FactoryWrapper.EConfNodeType.ICommand )
+											Node.ExecuteCommand();
+
+										// Everything else should be a value, but if there is an error
+										// we eat it rather than killing the thread
+										else
+											Node.Value = command.FeatureValue;
+									}
+									catch (System.Exception )
+									{
+									}
+								}
+							}
+						}
+						finally
+						{
+							// Progress counts skipped commands too, so it reaches 100 after the
+							// last command. For example, 3 of 4 commands gives 75.
+							NumCommand++;
+							Progress = (100*NumCommand) / script.CommandList.Count;
+						}
+					}
+
+					// Ran to completion we are done
+					ScriptDone = true;
+
+				}  // while script not done
+			}
+		}
+
+		#endregion  // inner class for script
+
+		#region Delegates
+
+		// Event to notify application that asynchronous image recording
+		// has finished
+		public delegate void AsyncImageRecordingDoneHandler( int Count );
+
+		// Attach a callback to the imaging buffers on a windows form.
+		public delegate void ImageViewWindowDelegate( CCamera camera, Jai_FactoryWrapper.EIVWCallbackType Type, ref Jai_FactoryWrapper.IVWCallbackValue CallbackValue );
+
+		public enum AsyncImageRecordingMode
+		{
+			List,
+			CyclicBuffer
+		}
+
+		public enum EDeviceClass
+		{
+			Transmitter,
+			Receiver,
+			Transceiver,
+			Peripheral
+		}
+
+		public enum RunScriptResult
+		{
+			Success = 0,
+			CameraNotOpen,
+			CameraReadOnly,
+			ScriptAlreadyRunning,
+			UnableToLoadScript,
+			ValidationError,
+			ScriptCreateError
+		}
+
+		#endregion // Delegates and Enums
+
+
+	}
+}
