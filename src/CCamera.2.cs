@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Jai_FactoryDotNet;
 using System.Runtime.InteropServices;
 using System.Drawing;
 using System.Windows.Forms;

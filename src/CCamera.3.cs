@@ -26,7 +26,7 @@ namespace SyviRel
                 return EFactoryError.Error;
             }
 
-            if (DeviceClass != EDeviceClass.Receiver && DeviceClass != EDeviceClass.Peripheral)
+            if (DeviceClass == EDeviceClass.Receiver || DeviceClass == EDeviceClass.Peripheral)
             {
                 return EFactoryError.Error;
             }

@@ -355,6 +355,69 @@ public partial class CCamera
         _IsLastFrameAvailable = true;
     }
 
+    #region Asynchronous Image Recording
+
+    /// <summary>
+    /// Starts recording copies of the next frames in the background. An earlier recording is
+    /// freed first. In List mode count frames are recorded and the recording stops by itself; in
+    /// CyclicBuffer mode the newest count frames are kept until StopAsyncImageRecording. Between
+    /// two recorded frames skipCount frames are passed over.
+    /// </summary>
+    public void StartAsyncImageRecording(int count, AsyncImageRecordingMode mode, int skipCount)
+    {
+        lock (_RecordedImagesLock)
+        {
+            FreeAsyncRecordedImages();
+            _ImagesToBeRecordedCount = count;
+            _ImagesSkipCount = skipCount;
+            _ImagesSkippedCount = 0;
+            _TotalRecordedImageCount = 0;
+            _AsyncImageRecordingMode = mode;
+            _ImageRecordingRunning = true;
+        }
+    }
+
+    /// <summary>
+    /// Stops the recording. What was recorded is kept until it is freed.
+    /// </summary>
+    public void StopAsyncImageRecording()
+    {
+        lock (_RecordedImagesLock)
+        {
+            _ImageRecordingRunning = false;
+        }
+    }
+
+    /// <summary>
+    /// Gives a recorded image, the oldest at index 0. Its buffer stays valid until the recorded
+    /// images are freed.
+    /// </summary>
+    public Jai_FactoryWrapper.ImageInfo GetAsyncRecordedImage(int index)
+    {
+        lock (_RecordedImagesLock)
+        {
+            return _RecordedImageList[index];
+        }
+    }
+
+    /// <summary>
+    /// Unpins and releases every recorded image.
+    /// </summary>
+    private void FreeAsyncRecordedImages()
+    {
+        lock (_RecordedImagesLock)
+        {
+            foreach (GCHandle hImage in _RecordedImageListGCHandles)
+            {
+                hImage.Free();
+            }
+            _RecordedImageListGCHandles.Clear();
+            _RecordedImageList.Clear();
+        }
+    }
+
+    #endregion
+
     // Overload the old SetGain function to automatically save the new gain settings
     // to the file located in the JAI_SDK_DATA directory and named "RGB_" + <camera-id> + ".xml"
     // Note that we do not change the value of the Jai camera's gain control here!  Changes to the Jai

@@ -883,5 +883,32 @@ namespace SyviRel
         {
             return NavigateLeft(1);
         }
+        /// <summary>
+        /// Calling this will navigate window left by a stepSize if figure is bigger than window.
+        /// </summary>
+        /// <param name="stepSize">step per function call. This must be integer</param>
+        public Jai_FactoryWrapper.EFactoryError NavigateLeft(int stepSize)
+        {
+            Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.EFactoryError.Success;
+            if (WindowHandle != IntPtr.Zero && _StretchLiveVideo)
+            {
+                ImageOffset.X -= stepSize;
+                if (ImageOffset.X < 0)
+                {
+                    ImageOffset.X = 0;
+                }
+                ret = Jai_FactoryWrapper.J_Image_SetImageOffsetEx(WindowHandle, ref ImageOffset, ZoomRatioX, ZoomRatioY);
+                if (Monitor.TryEnter(displayLock))
+                {
+                    if (LastImageInfo.ImageBuffer != IntPtr.Zero)
+                    {
+                        ret = Jai_FactoryWrapper.J_Image_ShowImage(WindowHandle, ref LastImageInfo, myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
+                    }
+                    Monitor.Exit(displayLock);
+                }
+                return ret;
+            }
+            return Jai_FactoryWrapper.EFactoryError.NoData;
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace SyviRel
 			public IntPtr GEVEventCondition = IntPtr.Zero;
 			public IntPtr CameraHandle = IntPtr.Zero;
 			public bool EnableThread = true;
+			public CCamera camera;
 
 			public void GEVEventThread()
 			{
@@ -51,7 +52,7 @@ namespace SyviRel
 								// Only the reported length is copied, so handlers never see bytes
 								// beyond the event payload.
 								byte[] Data = new byte[(int)EventData.GEV_EVENT_CMD_EventDataLength];
-								Array.Copy( EventData.GEV_EVENT_CMD_EventData, Data, (int)EventData.GEV_EVENT_CMD_EventDataLength );
+								unsafe { Marshal.Copy( (IntPtr)EventData.GEV_EVENT_CMD_EventData, Data, 0, (int)EventData.GEV_EVENT_CMD_EventDataLength ); }
 								camera.HandleGEVEvent( camera, EventData.GEV_EVENT_CMD_EventID, EventData.GEV_EVENT_CMD_StreamChannelIndex, EventData.GEV_EVENT_CMD_BlockID, EventData.GEV_EVENT_CMD_Timestamp, Data );
 							}
 						}
@@ -84,6 +85,141 @@ namespace SyviRel
 		}
 
 		#endregion  // inner class for GEV events
+
+		#region Inner class that receives the images of a data stream
+
+		private class StreamWork
+		{
+			public IntPtr DataStreamHandle = IntPtr.Zero;
+			public IntPtr NewImageCondition = IntPtr.Zero;
+			public bool EnableThread = true;
+			public bool AcquisitionStarted = false;
+			public CCamera camera;
+			public uint iFrameCounter = 0;
+			public uint AcquisitionCount = 0;
+
+			public void StreamThread()
+			{
+				Jai_FactoryWrapper.ECondWaitResult WaitResult = Jai_FactoryWrapper.ECondWaitResult.WaitError;
+				Jai_FactoryWrapper.DeviceEventData EventData;
+				IntPtr hEvent;
+				uint size;
+
+				// Create the condition the new buffers are signalled on
+				if ( NewImageCondition == IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CreateCondition( ref NewImageCondition );
+
+				Jai_FactoryWrapper.J_DataStream_RegisterEvent( DataStreamHandle, Jai_FactoryWrapper.EDeviceEventType.NEW_BUFFER, NewImageCondition, out hEvent );
+
+				// An AcquisitionCount of 0 acquires until the stream is stopped
+				Jai_FactoryWrapper.J_DataStream_StartAcquisition( DataStreamHandle, camera.AcquisitionStartFlag, AcquisitionCount );
+				AcquisitionStarted = true;
+
+				while ( EnableThread )
+				{
+					// Wait up to a second so the thread can be stopped
+					if ( Jai_FactoryWrapper.J_Event_WaitForCondition( NewImageCondition, 1000, ref WaitResult ) != Jai_FactoryWrapper.EFactoryError.Success
+						|| WaitResult != Jai_FactoryWrapper.ECondWaitResult.WaitSignal )
+						continue;
+
+					size = (uint)Marshal.SizeOf( typeof( Jai_FactoryWrapper.DeviceEventData ) );
+					if ( Jai_FactoryWrapper.J_Event_GetData( hEvent, out EventData, ref size ) != Jai_FactoryWrapper.EFactoryError.Success || !EnableThread )
+						continue;
+
+					IntPtr hBuffer = EventData.NEW_BUFFER_BufferHandle;
+					Jai_FactoryWrapper.ImageInfo ImageInfo = new Jai_FactoryWrapper.ImageInfo();
+					ImageInfo.ImageBuffer = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.BASE ).Base;
+					ImageInfo.ImageSize = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.SIZE ).Size;
+					ImageInfo.PixelFormat = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.PIXELTYPE ).PixelFormat;
+					ImageInfo.SizeX = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.WIDTH ).Width;
+					ImageInfo.SizeY = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.HEIGHT ).Height;
+					ImageInfo.OffsetX = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.XOFFSET ).XOffset;
+					ImageInfo.OffsetY = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.YOFFSET ).YOffset;
+					ImageInfo.TimeStamp = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.TIMESTAMP ).TimeStamp;
+					ImageInfo.MissingPackets = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.NUM_PACKETS_MISSING ).MissingPackets;
+					ImageInfo.BlockID = GetBufferInfo( hBuffer, Jai_FactoryWrapper.EBufferInfoCmd.BLOCK_ID ).BlockId;
+					// The buffer info has no command for the delivery queue, so the stream is asked
+					ImageInfo.AwaitDelivery = (uint)camera.NumFramesAwaitingDelivery;
+
+					camera.HandleImage( ref ImageInfo );
+
+					// Hand the buffer back to the acquisition queue
+					Jai_FactoryWrapper.J_DataStream_QueueBuffer( DataStreamHandle, hBuffer );
+
+					iFrameCounter++;
+					if ( AcquisitionCount != 0 && iFrameCounter >= AcquisitionCount )
+						break;
+				}
+
+				Jai_FactoryWrapper.J_DataStream_UnRegisterEvent( DataStreamHandle, Jai_FactoryWrapper.EDeviceEventType.NEW_BUFFER );
+				Jai_FactoryWrapper.J_Event_Close( hEvent );
+
+				if ( NewImageCondition != IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CloseCondition( NewImageCondition );
+
+				// TerminateStreamThread waits on this signal
+				camera.StreamEvent.Set();
+			}
+
+			private Jai_FactoryWrapper.BufferInfoStruct GetBufferInfo( IntPtr hBuffer, Jai_FactoryWrapper.EBufferInfoCmd Cmd )
+			{
+				Jai_FactoryWrapper.BufferInfoStruct BufferInfo = new Jai_FactoryWrapper.BufferInfoStruct();
+				uint size = (uint)Marshal.SizeOf( typeof( Jai_FactoryWrapper.BufferInfoStruct ) );
+				Jai_FactoryWrapper.J_DataStream_GetBufferInfo( DataStreamHandle, hBuffer, Cmd, ref BufferInfo, ref size );
+				return BufferInfo;
+			}
+		}
+
+		#endregion  // inner class for the data stream
+
+		#region Inner class that follows the connection status
+
+		private class ConnectionStatusWork
+		{
+			public IntPtr ConnectionCondition = IntPtr.Zero;
+			public bool EnableThread = true;
+			public CCamera camera;
+
+			public void ConnectionStatusThread()
+			{
+				Jai_FactoryWrapper.ECondWaitResult WaitResult = Jai_FactoryWrapper.ECondWaitResult.WaitError;
+				Jai_FactoryWrapper.DeviceEventData EventData;
+				IntPtr hEvent;
+				uint size;
+
+				// Create the condition the connection event is signalled on
+				if ( ConnectionCondition == IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CreateCondition( ref ConnectionCondition );
+
+				Jai_FactoryWrapper.J_Camera_RegisterEvent( camera.CameraHandle, Jai_FactoryWrapper.EDeviceEventType.CONNECTION, ConnectionCondition, out hEvent );
+
+				while ( EnableThread )
+				{
+					// Wait up to a second so the thread can be stopped
+					if ( Jai_FactoryWrapper.J_Event_WaitForCondition( ConnectionCondition, 1000, ref WaitResult ) == Jai_FactoryWrapper.EFactoryError.Success
+						&& WaitResult == Jai_FactoryWrapper.ECondWaitResult.WaitSignal )
+					{
+						size = (uint)Marshal.SizeOf( typeof( Jai_FactoryWrapper.DeviceEventData ) );
+						if ( Jai_FactoryWrapper.J_Event_GetData( hEvent, out EventData, ref size ) == Jai_FactoryWrapper.EFactoryError.Success
+							&& EnableThread )
+						{
+							camera.HandleConnectionStatus( camera, EventData.CONNECTION_Status );
+						}
+					}
+				}
+
+				Jai_FactoryWrapper.J_Camera_UnRegisterEvent( camera.CameraHandle, Jai_FactoryWrapper.EDeviceEventType.CONNECTION );
+				Jai_FactoryWrapper.J_Event_Close( hEvent );
+
+				if ( ConnectionCondition != IntPtr.Zero )
+					Jai_FactoryWrapper.J_Event_CloseCondition( ConnectionCondition );
+
+				// TerminateConnectionStatusThread waits on this signal
+				camera.ConnectionEvent.Set();
+			}
+		}
+
+		#endregion  // inner class for the connection status
 
 		#region Inner classes that describe a script
 
@@ -227,7 +363,8 @@ namespace SyviRel
 			Transmitter,
 			Receiver,
 			Transceiver,
-			Peripheral
+			Peripheral,
+			Invalid = -1
 		}
 
 		public enum RunScriptResult

@@ -115,13 +115,6 @@ namespace SyviRel
 
         #region GigE Vision Related
 
-        enum EDeviceClass : int
-        {
-            Transmitter = 0,
-            Receiver = 1,
-            Transceiver = 2
-        }
-
         #endregion
 
         Jai_FactoryWrapper.EAcqStartFlags _AcquisitionStartFlag =

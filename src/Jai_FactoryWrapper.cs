@@ -701,7 +701,7 @@ namespace SyviRel
         /// For the Device event handling
         /// </summary>
         [StructLayout(LayoutKind.Explicit)]
-        public struct DeviceEventData
+        public unsafe struct DeviceEventData
         {
             ///////////////////////////////////////////////////////////////////////////
             // Data of a GEV_EVENT_CMD event.
@@ -727,8 +727,7 @@ namespace SyviRel
             /// belong to the event. The rest is not part of it.
             /// </summary>
             [FieldOffset(16)]
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 540)]
-            public byte[] GEV_EVENT_CMD_EventData;
+            public fixed byte GEV_EVENT_CMD_EventData[540];
 
             ///////////////////////////////////////////////////////////////////////////
             // This is a standard event. It is fired when a buffer is ready. The buffer
@@ -1191,6 +1190,7 @@ namespace SyviRel
             BayerSimpleMultiprocessor = 5,
             BayerFast = 6,
             BayerFastMultiprocessor = 7,
+            RI = 8,
         }
 
         public enum ESaveFileFormat: int
@@ -1869,7 +1869,7 @@ namespace SyviRel
         /// <summary>
         /// Throws a FactoryErrorException describing the error, unless the error is Success.
         /// </summary>
-        internal static void ThrowFactoryException(EFactoryError error)
+        public static void ThrowFactoryException(EFactoryError error)
         {
             // Success returns normally. Every other value throws. ValidationError and
             // ValidationWarning have no case of their own, so they reach the default message.

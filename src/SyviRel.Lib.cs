@@ -639,7 +639,7 @@ namespace SyviRel
         private int _ImagesSkipCount = 0;
         private int _ImagesSkippedCount = 0;
 
-        private AsyncImageRecordingMode _AsyncImageRecordingMode = AsyncImageRecordingMode.SEQUENCE;
+        private AsyncImageRecordingMode _AsyncImageRecordingMode = AsyncImageRecordingMode.List;
 
         
 
