@@ -843,7 +843,7 @@ namespace SyviRel
 
                     // Only bits 1 and 2 of the register are kept. Shifting right by one maps them
                     // onto EDeviceClass, so a raw value of 0x04 gives 2, Transceiver. A result of
-                    // 3 has no named member but would still be cast.
+                    // 3 is Peripheral.
                     const int DEVICE_CLASS_MASK = 0x06;
 
                     deviceClass &= DEVICE_CLASS_MASK;

@@ -363,6 +363,11 @@ namespace SyviRel.Tests
                         Assert.Equal(new Size(640, 480), picture.Size);
                     }
                 }
+                // The stand-in's colour bars come out of the Bayer frame: one of them is yellow
+                using (Bitmap picture = new Bitmap(bmp))
+                {
+                    Assert.Contains(Enumerable.Range(0, 640).Select(x => picture.GetPixel(x, 240)), p => p.R > 150 && p.G > 150 && p.B < 50);
+                }
                 Assert.Equal(640 * 480, new FileInfo(raw).Length);
                 Assert.Equal(640 * 480, new FileInfo(raw + "2").Length);
             }
