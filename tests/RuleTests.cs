@@ -270,7 +270,6 @@ namespace SyviRel.Tests
                 Assert.False(File.Exists(monoFile));
                 color.SetGain(8192, 4096, 2048);
                 Assert.True(File.Exists(colorFile));
-                File.WriteAllText(colorFile, "not xml");
                 color.Close();
                 color.SetGain(4096, 4096, 4096);
                 File.WriteAllText(colorFile, "not xml");
