@@ -127,7 +127,7 @@ namespace SyviRel
                 }
                 else
                 {
-                    if (error != Jai_FactoryWrapper.EFactoryError.Success)
+                    if (error != Jai_FactoryWrapper.EFactoryError.InvalidParameter)
                         return error;
 
                     _IsBayerCamera = false;
@@ -415,12 +415,12 @@ namespace SyviRel
             CNode payloadSizeNode = GetNode("PayloadSize");
 
             
-            // A very large maximum width means the buffer is sized from the current Width and
+            // A very large maximum width or height means the buffer is sized from the current Width and
             // Height. Otherwise it is sized from their maximums, so later ROI changes still fit.
             if ((System.Convert.ToInt32(node.Max) >= 16383) ||
-                (System.Convert.ToInt32(node.Max) >= 16383) ||
+                (System.Convert.ToInt32(heightNode.Max) >= 16383) ||
                 (System.Convert.ToInt32(node.Max) >= 65535) ||
-                (System.Convert.ToInt32(node.Max) >= 65535))
+                (System.Convert.ToInt32(heightNode.Max) >= 65535))
             {
                 // Set Max Buffer Width to node Value otherwise image will be scrambled
                 Width = System.Convert.ToInt32(node.Value);

@@ -37,9 +37,9 @@ namespace SyviRel
             CNode nodeHeight = GetNode("Height");
             CNode nodePayloadSize = GetNode("PayloadSize");
 
-            // With a maximum of 16383 or more, the current width and height are used; otherwise
-            // the node maximums size the acquisition and the window.
-            if ((Convert.ToInt32(nodeWidth.Max) >= 16383 && Convert.ToInt32(nodeWidth.Max) >= 16383) || Convert.ToInt32(nodeWidth.Max) >= 65535 && Convert.ToInt32(nodeWidth.Max) >= 65535)
+            // With a width or height maximum of 16383 or more, the current width and height are
+            // used; otherwise the node maximums size the acquisition and the window.
+            if ((Convert.ToInt32(nodeWidth.Max) >= 16383 || Convert.ToInt32(nodeHeight.Max) >= 16383) || Convert.ToInt32(nodeWidth.Max) >= 65535 || Convert.ToInt32(nodeHeight.Max) >= 65535)
             {
                 width = Convert.ToInt32(nodeWidth.Value);
                 height = Convert.ToInt32(nodeHeight.Value);
@@ -175,6 +175,11 @@ namespace SyviRel
                             factoryError = J_Image_OpenViewWindowEx(EIVWWindowType.Child, windowTitle, ref liveWindowRect1, ref maxSize, ChildWindowHandle, out WindowHandle);
                         }
 
+                        if (factoryError != EFactoryError.Success)
+                        {
+                            return factoryError;
+                        }
+
                         IVWOptionValue.BooleanValue = _EnableMouseZoom;
                         factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseZoom, ref IVWOptionValue);
                         IVWOptionValue.BooleanValue = _EnableMouseCursorDisplay;
@@ -307,6 +312,7 @@ namespace SyviRel
             if (PrepareBuffer(BufferSize, BufferCount) == 0)
             {
                 J_DataStream_Close(StreamHandle);
+                StreamHandle = IntPtr.Zero;
                 return false;
             }
 

@@ -462,7 +462,8 @@ public partial class CCamera
         Jai_FactoryWrapper.PixelValue AveragePixel = new Jai_FactoryWrapper.PixelValue();
 
         // Returns false only when the work buffer cannot be allocated. A failed conversion or
-        // average leaves the gains unchanged and still returns true.
+        // average, or a zero red or blue average, leaves the gains unchanged and still returns
+        // true.
         if (Jai_FactoryWrapper.J_Image_Malloc(ref ImageInfo, ref ConvertedImageInfo) != Jai_FactoryWrapper.EFactoryError.Success)
             return false;
 
@@ -472,7 +473,8 @@ public partial class CCamera
             // X - And Y - Axis of the rectangle should be passed starting from 1. e.g. To calculate average of whole image.
             // Start XAxis = 1, Start YAxis = 1, End XAxis = Image Width, End YAxis = Image Height
 
-            if (Jai_FactoryWrapper.J_Image_GetAverage(ref ConvertedImageInfo, ref TheSubRegion, ref AveragePixel) == Jai_FactoryWrapper.EFactoryError.Success)
+            if (Jai_FactoryWrapper.J_Image_GetAverage(ref ConvertedImageInfo, ref TheSubRegion, ref AveragePixel) == Jai_FactoryWrapper.EFactoryError.Success
+                && AveragePixel.BGR48_R != 0 && AveragePixel.BGR48_B != 0)
             {
                 // calculate and save the new gains
                 SetGain((uint)(AveragePixel.BGR48_G * 4096 / AveragePixel.BGR48_R), // red gain

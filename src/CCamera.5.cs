@@ -412,11 +412,11 @@ namespace SyviRel
             // deadline is still saved.
             if (SaveNextImage == false)
             {
-                Jai_FactoryWrapper.J_Image_SaveFile(ref ConvertedImageInfo, FileName);
+                Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.J_Image_SaveFile(ref ConvertedImageInfo, FileName);
                 // This method frees the converted image after saving it, so each requested frame
                 // is freed exactly once here.
                 Jai_FactoryWrapper.J_Image_Free(ref ConvertedImageInfo);
-                return Jai_FactoryWrapper.EFactoryError.Success;
+                return ret;
             }
             else
             {
@@ -447,9 +447,9 @@ namespace SyviRel
             }
             if (SaveNextImage == false)
             {
-                Jai_FactoryWrapper.J_Image_SaveFileEx(ref ConvertedImageInfo, FileName, FileFormat, EncoderParameter);
+                Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.J_Image_SaveFileEx(ref ConvertedImageInfo, FileName, FileFormat, EncoderParameter);
                 Jai_FactoryWrapper.J_Image_Free(ref ConvertedImageInfo);
-                return Jai_FactoryWrapper.EFactoryError.Success;
+                return ret;
             }
             else
             {
@@ -470,9 +470,9 @@ namespace SyviRel
                 // present settings, not those active at capture time.
                 Jai_FactoryWrapper.J_Image_Malloc(ref LastImageInfo, ref tempImageInfo);
                 Jai_FactoryWrapper.J_Image_FromRawToImage(ref LastImageInfo,ref tempImageInfo, myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
-                Jai_FactoryWrapper.J_Image_SaveFile(ref tempImageInfo, FileName);
+                Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.J_Image_SaveFile(ref tempImageInfo, FileName);
                 Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
-                return Jai_FactoryWrapper.EFactoryError.Success;
+                return ret;
             }
             return Jai_FactoryWrapper.EFactoryError.NoData;
         }
@@ -484,9 +484,9 @@ namespace SyviRel
                 Jai_FactoryWrapper.ImageInfo tempImageInfo = new Jai_FactoryWrapper.ImageInfo();
                 Jai_FactoryWrapper.J_Image_Malloc(ref LastRawImageInfo, ref tempImageInfo);
                 Jai_FactoryWrapper.J_Image_FromRawToImage(ref LastRawImageInfo, ref tempImageInfo, myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
-                Jai_FactoryWrapper.J_Image_SaveFile(ref tempImageInfo, FileName);
+                Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.J_Image_SaveFile(ref tempImageInfo, FileName);
                 Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
-                return Jai_FactoryWrapper.EFactoryError.Success;
+                return ret;
             }
             return Jai_FactoryWrapper.EFactoryError.NoData;
         }
@@ -514,11 +514,13 @@ namespace SyviRel
             ret = Jai_FactoryWrapper.J_Image_FromRawToImage(ref LastImageInfo, ref tempImageInfo, myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
             if (ret != Jai_FactoryWrapper.EFactoryError.Success)
             {
+                Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
                 return ret;
             }
             ret = Jai_FactoryWrapper.J_Image_SaveFileEx(ref tempImageInfo, FileName, FileFormat, EncoderParameter);
             if (ret != Jai_FactoryWrapper.EFactoryError.Success)
             {
+                Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
                 return ret;
             }
             // On success, the result of freeing the temporary image is what gets returned.
@@ -538,12 +540,15 @@ namespace SyviRel
             }
             Jai_FactoryWrapper.ImageInfo tempImageInfo = new Jai_FactoryWrapper.ImageInfo();
             Jai_FactoryWrapper.EFactoryError ret = Jai_FactoryWrapper.J_Image_Malloc(ref LastRawImageInfo, ref tempImageInfo);
+            if (ret != Jai_FactoryWrapper.EFactoryError.Success)
+                return ret;
             ret = Jai_FactoryWrapper.J_Image_FromRawToImage(ref LastRawImageInfo, ref tempImageInfo, myColorInterpolationAlgorithm, rgbSetting.RGain, rgbSetting.GGain, rgbSetting.BGain);
 
-            ret = Jai_FactoryWrapper.J_Image_SaveFileEx(ref tempImageInfo, FileName, FileFormat, EncoderParameter);
+            if (ret == Jai_FactoryWrapper.EFactoryError.Success)
+                ret = Jai_FactoryWrapper.J_Image_SaveFileEx(ref tempImageInfo, FileName, FileFormat, EncoderParameter);
 
-            ret = Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
-            return Jai_FactoryWrapper.EFactoryError.Success;
+            Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
+            return ret;
         }
 
         /// <summary>

@@ -253,9 +253,9 @@ namespace SyviRel
 					{
 						try
 						{
-							// Feature names are matched without regard to case. A parse error in a
-							// sleep or acquisition argument escapes this try, so it ends the
-							// thread.
+							// Feature names are matched without regard to case. An error in a
+							// sleep or acquisition command, such as a negative sleep, is caught
+							// below and ends the script.
 							if ( command.FeatureName.ToUpper().Equals("#SLEEP") )
 							{
 								// Sleep command.
@@ -324,6 +324,10 @@ namespace SyviRel
 									}
 								}
 							}
+						}
+						catch (System.Exception )
+						{
+							break;
 						}
 						finally
 						{

@@ -278,7 +278,7 @@ namespace SyviRel
 				// into nSizeSb.
 				nSizeSb = (uint)sb.Capacity;
 
-				if ( Jai_FactoryWrapper.J_Factory_GetCameraIDByIndex( FactoryHandle, i, sb, out nSizeSb ) == Jai_FactoryWrapper.EFactoryError.Success )
+				if ( Jai_FactoryWrapper.J_Factory_GetCameraIDByIndex( FactoryHandle, i, sb, ref nSizeSb ) == Jai_FactoryWrapper.EFactoryError.Success )
 				{
 					CCamera camera = new CCamera( this.FactoryHandle, sb.ToString() );
 

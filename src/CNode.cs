@@ -1002,30 +1002,31 @@ namespace SyviRel
                         case EConfNodeType.IIntReg:
                             // Every read of Length queries the node's register length.
                             UInt64 myLength = Convert.ToUInt64(Length);
-                            // Four bytes per element, using integer division. For example, an
-                            // 8-byte register gives 2 elements.
-                            Int32[] arrayInt32 = new Int32[myLength / 4];
+                            // Eight bytes per element, or four where the length is not a multiple
+                            // of 8. For example, an 8-byte register gives 1 element and a 12-byte
+                            // one 3.
+                            Int64[] arrayInt64 = new Int64[myLength / (UInt64)RegisterElementSize(myLength)];
                             if (IsReadable)
                             {
                                 // Pinned so that the native call can write straight into the
                                 // managed array. It is unpinned right after the call, on success
                                 // or failure.
-                                GCHandle gchandle = GCHandle.Alloc(arrayInt32, GCHandleType.Pinned);
+                                Byte[] registerBytes = new Byte[myLength];
+                                GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 buffPointer = gchandle.AddrOfPinnedObject();
                                 myRetValue = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
                                 if (myRetValue == EFactoryError.Success)
                                 {
-                                    for (int i = 0; i < arrayInt32.Length; i++)
+                                    // For example, register bytes 00 00 01 00 give the value 256.
+                                    // The swap is applied only after a successful read.
+                                    SwapRegisterElements(registerBytes, myLength);
+                                    for (int i = 0; i < arrayInt64.Length; i++)
                                     {
-                                        // On a little-endian host this reverses the byte order of
-                                        // each 32-bit word. For example, register bytes 00 00 01
-                                        // 00 give the value 256. The swap is applied only after a
-                                        // successful read.
-                                        arrayInt32[i] = IPAddress.HostToNetworkOrder(arrayInt32[i]);
+                                        arrayInt64[i] = RegisterElementSize(myLength) == 8 ? BitConverter.ToInt64(registerBytes, i * 8) : BitConverter.ToInt32(registerBytes, i * 4);
                                     }
                                 }
                                 gchandle.Free();
-                                myRetVal = arrayInt32;
+                                myRetVal = arrayInt64;
                             }
                             else
                             {
@@ -1064,14 +1065,22 @@ namespace SyviRel
                             break;
                         case EConfNodeType.IFloatReg:
                             myLength = Convert.ToUInt64(Length);
-                            double[] myDoubles = new double[myLength / 4];
+                            // Doubles of eight bytes, or floats of four where the length is not a
+                            // multiple of 8, in the byte order of the integer registers.
+                            double[] myDoubles = new double[myLength / (UInt64)RegisterElementSize(myLength)];
                             if (IsReadable)
                             {
-                                GCHandle gchandle = GCHandle.Alloc(myDoubles, GCHandleType.Pinned);
+                                Byte[] registerBytes = new Byte[myLength];
+                                GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 buffPointer = gchandle.AddrOfPinnedObject();
                                 myRetValue = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
                                 gchandle.Free();
 
+                                SwapRegisterElements(registerBytes, myLength);
+                                for (int i = 0; i < myDoubles.Length; i++)
+                                {
+                                    myDoubles[i] = RegisterElementSize(myLength) == 8 ? BitConverter.ToDouble(registerBytes, i * 8) : BitConverter.ToSingle(registerBytes, i * 4);
+                                }
                                 myRetVal = myDoubles;
                             }
                             else
@@ -1311,18 +1320,24 @@ namespace SyviRel
                         case EConfNodeType.IMaskedIntReg:
                         case EConfNodeType.IIntReg:
                             UInt64 myLength = Convert.ToUInt64(Length);
-                            // The value must be an Int64[]. For any other type, array is null and
-                            // array.Length throws.
-                            Int64[] array = value as Int64[];
+                            // The value must be an Int64[], as the getter gives it. For any other
+                            // type the cast throws, before anything is pinned.
+                            Int64[] array = (Int64[])value;
                             if (IsWritable)
                             {
-                                // The value object itself is pinned and passed to the native call.
-                                GCHandle gchandle = GCHandle.Alloc(value, GCHandleType.Pinned);
+                                // Each element is laid out as the getter reads it.
+                                Byte[] registerBytes = new Byte[array.Length * RegisterElementSize(myLength)];
+                                for (int i = 0; i < array.Length; i++)
+                                {
+                                    Array.Copy(RegisterElementSize(myLength) == 8 ? BitConverter.GetBytes(array[i]) : BitConverter.GetBytes((Int32)array[i]), 0, registerBytes, i * RegisterElementSize(myLength), RegisterElementSize(myLength));
+                                }
+                                SwapRegisterElements(registerBytes, myLength);
+                                GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 myBuffPointer = gchandle.AddrOfPinnedObject();
-                                // Writes the smaller of the register length and four bytes per
-                                // array element. For example, a register of 8 bytes with an array
-                                // of 3 elements gives min(8, 12) = 8 bytes.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(array.Length * 4)));
+                                // Writes the smaller of the register length and the bytes of the
+                                // array. For example, a register of 8 bytes with an array of 3
+                                // elements gives min(8, 24) = 8 bytes.
+                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
                                 gchandle.Free();
                             }
                             break;
@@ -1355,11 +1370,17 @@ namespace SyviRel
                             double[] dobArray = value as double[];
                             if (IsWritable)
                             {
-                                GCHandle gchandle = GCHandle.Alloc(value, GCHandleType.Pinned);
+                                Byte[] registerBytes = new Byte[dobArray.Length * RegisterElementSize(myLength)];
+                                for (int i = 0; i < dobArray.Length; i++)
+                                {
+                                    Array.Copy(RegisterElementSize(myLength) == 8 ? BitConverter.GetBytes(dobArray[i]) : BitConverter.GetBytes((float)dobArray[i]), 0, registerBytes, i * RegisterElementSize(myLength), RegisterElementSize(myLength));
+                                }
+                                SwapRegisterElements(registerBytes, myLength);
+                                GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 myBuffPointer = gchandle.AddrOfPinnedObject();
                                 // Same rule as for integer registers: the smaller of the register
-                                // length and four bytes per element.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(dobArray.Length * 4)));
+                                // length and the bytes of the array.
+                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
                                 gchandle.Free();
                             }
 
@@ -1648,6 +1669,28 @@ namespace SyviRel
         {
             // A failure throws a factory exception.
             Jai_FactoryWrapper.ThrowFactoryException(Jai_FactoryWrapper.J_Node_Invalidate(NodeHandle));
+        }
+
+        /// <summary>
+        /// Integer and float registers hold elements of 8 bytes, or of 4 where the register's
+        /// length is not a multiple of 8.
+        /// </summary>
+        private static int RegisterElementSize(UInt64 registerLength)
+        {
+            return registerLength % 8 == 0 ? 8 : 4;
+        }
+
+        /// <summary>
+        /// Register elements are in network byte order. On a little-endian host this reverses the
+        /// bytes of each element, which turns register bytes into host order and back.
+        /// </summary>
+        private static void SwapRegisterElements(Byte[] bytes, UInt64 registerLength)
+        {
+            int size = RegisterElementSize(registerLength);
+            for (int i = 0; BitConverter.IsLittleEndian && i + size <= bytes.Length; i += size)
+            {
+                Array.Reverse(bytes, i, size);
+            }
         }
 
 

@@ -1226,11 +1226,11 @@ namespace SyviRel
         public static extern EFactoryError J_Factory_GetNumOfCameras(IntPtr FactoryHandle, ref UInt32 NumOfCameras);
 
         /// <summary>
-        /// The StringBuilder must already have its capacity allocated. Size is an out value only,
-        /// so the native side is not told the capacity through this argument.
+        /// The StringBuilder must already have its capacity allocated. Size passes that capacity
+        /// in and gives the length used back.
         /// </summary>
         [DllImport("Jai_Factory.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern EFactoryError J_Factory_GetCameraIDByIndex(IntPtr FactoryHandle, Int32 Index, System.Text.StringBuilder CameraID, out UInt32 Size);
+        public static extern EFactoryError J_Factory_GetCameraIDByIndex(IntPtr FactoryHandle, Int32 Index, System.Text.StringBuilder CameraID, ref UInt32 Size);
 
         [DllImport("Jai_Factory.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern EFactoryError J_Factory_GetCameraInfo(IntPtr FactoryHandle, string CameraID, ECameraInfoType InfoType, System.Text.StringBuilder InfoString, ref UInt32 Size);
@@ -2066,9 +2066,8 @@ namespace SyviRel
         /// </summary>
         public static EFactoryError J_Image_Processing(ref ImageInfo InputImageInfoRef, ref ImageInfo OutputImageInfoRef, UndistortStruct UndistortParameters, bool UseMultiProcessor)
         {
-            // The undistort parameters are copied into a temporary block for the call. Anything
-            // the native side writes into that block is not copied back into UndistortParameters
-            // before it is freed.
+            // The undistort parameters, with the map that J_Image_ProcessingInit stored in them,
+            // are copied into a temporary block for the call.
             IntPtr parameterPtr = Marshal.AllocHGlobal(Marshal.SizeOf(UndistortParameters));
             EFactoryError result;
             try
@@ -2091,14 +2090,15 @@ namespace SyviRel
         /// </summary>
         public static EFactoryError J_Image_ProcessingInit(ref ImageInfo InputImageInfoRef, ref UndistortStruct UndistortParameters)
         {
-            // The struct is passed by ref here, but only a copy is marshalled into the temporary
-            // block, and the block is freed after the call.
+            // The struct is copied into a temporary block for the call, and copied back so that it
+            // keeps the map the native side wrote into the block.
             IntPtr parameterPtr = Marshal.AllocHGlobal(Marshal.SizeOf(UndistortParameters));
             EFactoryError result;
             try
             {
                 Marshal.StructureToPtr(UndistortParameters, parameterPtr, false);
                 result = J_Image_Processing(ref InputImageInfoRef, EProcessFunctionType.LensDistortionMapInit, parameterPtr);
+                UndistortParameters = (UndistortStruct)Marshal.PtrToStructure(parameterPtr, typeof(UndistortStruct));
             }
             finally
             {
@@ -2113,13 +2113,15 @@ namespace SyviRel
         public static EFactoryError J_Image_ProcessingFree(ref ImageInfo InputImageInfoRef, ref UndistortStruct UndistortParameters)
         {
             // The map is freed through the same processing entry point as it was initialised,
-            // selected by LensDistortionMapFree. The struct is again passed as a temporary copy.
+            // selected by LensDistortionMapFree. The struct is again passed as a temporary copy,
+            // and copied back so that it no longer holds the freed map.
             IntPtr parameterPtr = Marshal.AllocHGlobal(Marshal.SizeOf(UndistortParameters));
             EFactoryError result;
             try
             {
                 Marshal.StructureToPtr(UndistortParameters, parameterPtr, false);
                 result = J_Image_Processing(ref InputImageInfoRef, EProcessFunctionType.LensDistortionMapFree, parameterPtr);
+                UndistortParameters = (UndistortStruct)Marshal.PtrToStructure(parameterPtr, typeof(UndistortStruct));
             }
             finally
             {

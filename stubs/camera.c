@@ -34,7 +34,8 @@
  * and, where the library reads it, bits 1-2; MAC 0x0008, IP 0x0024, vendor 0x0048, model 0x0068,
  * version 0x0088, serial 0x00D8, user name 0x00E8 (writable), tick frequency 0x093C (8 bytes),
  * timestamp control 0x0944 (write 2 latches, 1 resets), latched value 0x0948); 0x10000-0x10FFF
- * RAM (LUTValueAll at 0x10100).
+ * RAM (LUTValueAll at 0x10100; the integer and float register nodes UserDataInt, UserDataFloat and
+ * UserDataDouble at 0x10200, 0x10208 and 0x10210).
  *
  * Stream: a thread per started data stream takes a queued buffer every 1/AcquisitionFrameRate,
  * fills it and moves it to the output queue, which is the NEW_BUFFER event queue. Frame n (the
@@ -77,7 +78,8 @@
 enum { OK = 0, E_BUFSIZE = -1, E_HANDLE = -2, E_ID = -3, E_ACCESS = -4, E_NODATA = -5,
        E_ERROR = -6, E_PARAM = -7, E_ADDRESS = -10, E_FILEIO = -11, E_GENICAM = -12 };
 /* EConfNodeType (INode = 100, then consecutive) */
-enum { T_CAT = 101, T_INT = 102, T_ENUM = 103, T_ENTRY = 104, T_REG = 106, T_FLOAT = 108,
+enum { T_CAT = 101, T_INT = 102, T_ENUM = 103, T_ENTRY = 104, T_REG = 106, T_INTREG = 107, T_FLOAT = 108,
+       T_FLOATREG = 109,
        T_STR = 118, T_BOOL = 119, T_CMD = 120 };
 enum { A_NI, A_NA, A_WO, A_RO, A_RW, A_UNDEF };          /* EConfAccessMode */
 enum { V_BEG, V_EXP, V_GURU, V_INVIS, V_UNDEF = 99 };    /* EConfVisibility */
@@ -111,7 +113,7 @@ static const edef E_ACQ[] = {{"Continuous", "Continuous", 0}, {"SingleFrame", "S
 
 enum {
     N_Root, N_DeviceControl, N_DeviceVendorName, N_DeviceModelName, N_DeviceVersion, N_DeviceID,
-    N_DeviceUserID, N_DeviceTemperature, N_DeviceReset,
+    N_DeviceUserID, N_DeviceTemperature, N_DeviceReset, N_UserDataInt, N_UserDataFloat, N_UserDataDouble,
     N_ImageFormatControl, N_SensorWidth, N_SensorHeight, N_Width, N_Height, N_OffsetX, N_OffsetY,
     N_PixelFormat, N_ReverseX,
     N_AcquisitionControl, N_AcquisitionMode, N_AcquisitionStart, N_AcquisitionStop,
@@ -162,6 +164,12 @@ static const ndef D[N_COUNT] = {
        .prec = 1, .notation = 1, .poll = 1000),
     N_(N_DeviceReset, "DeviceReset", "Device Reset", N_DeviceControl, T_CMD, A_RW, V_GURU,
        "Resets the device; the connection drops and comes back."),
+    N_(N_UserDataInt, "UserDataInt", "User Data Int", N_DeviceControl, T_INTREG, A_RW, V_GURU,
+       "Free 8-byte integer register.", .addr = 0x10200, .len = 8),
+    N_(N_UserDataFloat, "UserDataFloat", "User Data Float", N_DeviceControl, T_FLOATREG, A_RW, V_GURU,
+       "Free 4-byte float register.", .addr = 0x10208, .len = 4),
+    N_(N_UserDataDouble, "UserDataDouble", "User Data Double", N_DeviceControl, T_FLOATREG, A_RW, V_GURU,
+       "Free 8-byte float register.", .addr = 0x10210, .len = 8),
     CAT_(N_ImageFormatControl, "ImageFormatControl", "Image Format Control", "Size and format of the image."),
     N_(N_SensorWidth, "SensorWidth", "Sensor Width", N_ImageFormatControl, T_INT, A_RO, V_EXP,
        "Effective width of the sensor in pixels.", .repr = "PureNumber"),
@@ -590,7 +598,7 @@ static const char *parse_line(factory *f, char *line)
         return "interface ID must start with FD:: or SD:: (at most 60 characters)";
     t.sw = atoi(fl[7]) / 4 * 4;
     t.sh = atoi(fl[8]) / 2 * 2;
-    if (t.sw < 16 || t.sh < 16 || t.sw > 8192 || t.sh > 8192) return "width/height must be 16..8192";
+    if (t.sw < 16 || t.sh < 16 || t.sw > 8192 || t.sh > 65536) return "width must be 16..8192, height 16..65536";
     int pi = -1;
     for (int i = 0; i < (int)(sizeof E_PIX / sizeof E_PIX[0]); i++)
         if (!strcasecmp(fl[9], E_PIX[i].name)) pi = i;
@@ -701,13 +709,11 @@ int J_Factory_UpdateCameraList(void *fh, int32_t *changed)
 
 int J_Factory_GetNumOfCameras(void *fh, uint32_t *n) { FACT; NEED(n); *n = (uint32_t)f->ndisc; RET(OK); }
 
-/* Size is out-only on the C# side, so the capacity is unknown: IDs are kept under 128 bytes. */
 int J_Factory_GetCameraIDByIndex(void *fh, int32_t i, char *b, uint32_t *size)
 {
     FACT;
     NEED(b && size);
     if (i < 0 || i >= f->ndisc) RET(E_PARAM);
-    *size = 128; /* assumed capacity */
     RET(put_str(b, size, f->cam[i].id));
 }
 
@@ -1662,7 +1668,7 @@ int J_Node_GetEnumEntryValue(void *h, int64_t *v) { NH; NEED(v); if (!ISENT) RET
 
 static int reg_node(nh *n, uint64_t len)
 {
-    if (ISENT || ND->type != T_REG) return E_PARAM;
+    if (ISENT || (ND->type != T_REG && ND->type != T_INTREG && ND->type != T_FLOATREG)) return E_PARAM;
     return len > ND->len ? gerr(E_PARAM, ND->name, "The register has %u bytes.", ND->len) : OK;
 }
 int J_Node_GetValueRegister(void *h, void *b, uint64_t len)
@@ -1684,6 +1690,6 @@ int J_Node_SetValueRegister(void *h, void *b, uint64_t len)
     RET(r);
 }
 #define REGPROP(fn, field) int fn(void *h, uint64_t *v) \
-    { NH; NEED(v); if (ISENT || (ND->type != T_REG && ND->type != T_STR)) RET(E_PARAM); *v = ND->field; RET(OK); }
+    { NH; NEED(v); if (ISENT || !ND->len) RET(E_PARAM); *v = ND->field; RET(OK); }
 REGPROP(J_Node_GetRegisterLength, len)
 REGPROP(J_Node_GetRegisterAddress, addr)

@@ -17,7 +17,8 @@
  *  - Save: TIFF (uncompressed), BMP (8-bit gray + palette or 24-bit), JPEG (libjpeg), RAW, and
  *    the library's own container (ESaveFileFormat 4): "SVRLIMG1", then width, height, pixel
  *    format and byte count (uint32 little endian), then the buffer.
- *  - Processing: red/green compensation, lens undistortion (maps cached by parameters).
+ *  - Processing: red/green compensation, lens undistortion through the map that MapInit keeps
+ *    in the struct's InternalUndistortMap (without one it is refused).
  *
  * Live view window: a plain stand-in, nothing is drawn. The handle points at the state:
  *   0 magic | 4 type | 8 RECT frame | 24 SIZE max | 32 POINT offset | 40, 48 double zoom X, Y |
@@ -656,7 +657,6 @@ static int compensate(ImageInfo *im, const CompStruct *p, int green)
 typedef struct umap {
     struct umap *next;
     uint32_t W, H, refs, dead;
-    double key[9];
     float *xy;
 } umap;
 static umap *g_maps;
@@ -671,13 +671,12 @@ static void ud_src(const UndistortStruct *u, double X, double Y, float *sx, floa
     *sy = (float)(yd * u->fy + u->cy);
 }
 
-/* Finds a live map for these parameters and image size; with ref set, takes a reference.
- * The lookup goes by the parameters, not by InternalUndistortMap, because the managed wrapper
- * hands over a temporary copy of the struct each time. Call under g_lock. */
+/* Finds the live map that InternalUndistortMap points at, made for this image size; with ref
+ * set, takes a reference. Call under g_lock. */
 static umap *map_find(const UndistortStruct *u, uint32_t W, uint32_t H, int ref)
 {
     for (umap *m = g_maps; m; m = m->next)
-        if (!m->dead && m->W == W && m->H == H && !memcmp(m->key, u, sizeof m->key)) {
+        if (m == u->InternalUndistortMap && !m->dead && m->W == W && m->H == H) {
             if (ref) m->refs++;
             return m;
         }
@@ -704,23 +703,16 @@ static int map_init(const ImageInfo *im, UndistortStruct *u)
 {
     if (!im || !im->SizeX || !im->SizeY || ud_check(u)) return E_PARAM;
     uint32_t W = im->SizeX, H = im->SizeY;
-    pthread_mutex_lock(&g_lock);
-    umap *m = map_find(u, W, H, 0);
-    pthread_mutex_unlock(&g_lock);
-    if (m) { u->InternalUndistortMap = m; return OK; }
-    m = calloc(1, sizeof *m);
+    umap *m = calloc(1, sizeof *m);
     float *xy = malloc((size_t)W * H * 2 * sizeof(float));
     if (!m || !xy) { free(m); free(xy); return E_ERROR; }
     m->W = W; m->H = H; m->xy = xy;
-    memcpy(m->key, u, sizeof m->key);
     for (uint32_t y = 0; y < H; y++)
         for (uint32_t x = 0; x < W; x++)
             ud_src(u, x, y, xy + ((size_t)y * W + x) * 2, xy + ((size_t)y * W + x) * 2 + 1);
     pthread_mutex_lock(&g_lock);
-    umap *old = map_find(u, W, H, 0);               /* another thread may have been quicker */
-    if (!old) { m->next = g_maps; g_maps = m; }
+    m->next = g_maps; g_maps = m;
     pthread_mutex_unlock(&g_lock);
-    if (old) { free(xy); free(m); m = old; }
     u->InternalUndistortMap = m;
     return OK;
 }
@@ -745,23 +737,22 @@ static int undistort(const ImageInfo *in, ImageInfo *out, const UndistortStruct 
     if (ud_check(u) || d.kind == K_BAYER || d.packed || !out) return E_PARAM;
     if (!out->ImageBuffer) return E_NODATA;
     uint32_t W = in->SizeX, H = in->SizeY;
-    size_t bpp = (size_t)d.bps * d.spp, n = (size_t)W * H * bpp;
-    if (out != in && out->ImageSize < n) return E_BUFSIZE;
-    const uint8_t *s = in->ImageBuffer;
-    uint8_t *copy = NULL;
-    if (s == out->ImageBuffer) {                      /* in place: work from a copy */
-        if (!(copy = malloc(n))) return E_ERROR;
-        memcpy(copy, s, n); s = copy;
-    }
     pthread_mutex_lock(&g_lock);
     umap *m = map_find(u, W, H, 1);
     pthread_mutex_unlock(&g_lock);
+    if (!m) return E_PARAM;
+    size_t bpp = (size_t)d.bps * d.spp, n = (size_t)W * H * bpp;
+    if (out != in && out->ImageSize < n) { map_release(m); return E_BUFSIZE; }
+    const uint8_t *s = in->ImageBuffer;
+    uint8_t *copy = NULL;
+    if (s == out->ImageBuffer) {                      /* in place: work from a copy */
+        if (!(copy = malloc(n))) { map_release(m); return E_ERROR; }
+        memcpy(copy, s, n); s = copy;
+    }
     for (uint32_t y = 0; y < H; y++)
         for (uint32_t x = 0; x < W; x++) {
-            float sx, sy;
             uint8_t *o = out->ImageBuffer + ((size_t)y * W + x) * bpp;
-            if (m) { sx = m->xy[((size_t)y * W + x) * 2]; sy = m->xy[((size_t)y * W + x) * 2 + 1]; }
-            else ud_src(u, x, y, &sx, &sy);
+            float sx = m->xy[((size_t)y * W + x) * 2], sy = m->xy[((size_t)y * W + x) * 2 + 1];
             if (!u->Interpolation) {
                 double rx = floor(sx + 0.5), ry = floor(sy + 0.5);
                 if (rx < 0 || ry < 0 || rx >= W || ry >= H) memset(o, 0, bpp);
@@ -779,7 +770,7 @@ static int undistort(const ImageInfo *in, ImageInfo *out, const UndistortStruct 
                 wr(o + off, d.bps, (uint32_t)(v + 0.5));
             }
         }
-    if (m) map_release(m);
+    map_release(m);
     free(copy);
     copy_meta(out, in);
     out->PixelFormat = in->PixelFormat;

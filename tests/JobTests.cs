@@ -180,6 +180,28 @@ namespace SyviRel.Tests
                 lut.Value = table;
                 Assert.Equal(table, (byte[])lut.Value);
 
+                // Integer and float registers hold their elements in network byte order
+                uint word = 0;
+                Assert.Equal(Success, camera.WriteRegister(0x10204, 256));
+                CNode userInt = camera.GetNode("UserDataInt");
+                long[] ints = (long[])userInt.Value;
+                Assert.Equal(new[] { 256L }, ints);
+                ints[0] = 0x100000002L;
+                userInt.Value = ints;
+                Assert.Equal(Success, camera.ReadRegister(0x10200, ref word));
+                Assert.Equal(1u, word);
+                Assert.Equal(new[] { 0x100000002L }, (long[])userInt.Value);
+                CNode userFloat = camera.GetNode("UserDataFloat");
+                userFloat.Value = new[] { 1.5 };
+                Assert.Equal(Success, camera.ReadRegister(0x10208, ref word));
+                Assert.Equal(0x3FC00000u, word);
+                Assert.Equal(new[] { 1.5 }, (double[])userFloat.Value);
+                CNode userDouble = camera.GetNode("UserDataDouble");
+                userDouble.Value = new[] { 0.1 };
+                Assert.Equal(Success, camera.ReadRegister(0x10214, ref word));
+                Assert.Equal(0x9999999Au, word);
+                Assert.Equal(new[] { 0.1 }, (double[])userDouble.Value);
+
                 Assert.Contains(camera.GetNode("GainSelector").SelectedNodes, n => n.Name == "GainRaw");
                 Assert.Contains("GainSelector", camera.GetNode("GainRaw").SelectingNodeNames);
                 Assert.Contains(camera.GetSubFeatures("Root"), n => n.NodeType == Jai_FactoryWrapper.EConfNodeType.ICategory);
@@ -223,6 +245,9 @@ namespace SyviRel.Tests
                 int frames = 0;
                 uint lastBlock = 0;
                 camera.NewImageDelegate += (ref Jai_FactoryWrapper.ImageInfo info) => { frames++; lastBlock = info.BlockID; };
+
+                // Without buffers the start is refused, and the next one streams as usual
+                Assert.Equal(Jai_FactoryWrapper.EFactoryError.Error, camera.StartImageAcquisition(false, 0));
 
                 camera.AcquisitionCount = 5;
                 Assert.Equal(Success, camera.StartImageAcquisition(false, 4));
@@ -304,6 +329,27 @@ namespace SyviRel.Tests
                 }
                 camera.StretchLiveVideo = true;
             }
+
+            // A line-scan camera's height maximum is far above its width maximum: the window is
+            // sized from the current height, in both kinds of start
+            string cameras = Path.Combine(DataFolder, "linescan.txt");
+            File.WriteAllText(cameras, "SIM-L1024;SyviRel stand-in;L0004;02-53-59-00-00-14;192.168.10.14;SD::MAC->02-53-59-00-00-01::192.168.10.1;LineCam;1024;65534;Mono8;0\n");
+            Environment.SetEnvironmentVariable("SYVIREL_STUB_CAMERAS", cameras);
+            using (CFactory factory = new CFactory())
+            {
+                Assert.Equal(Success, factory.Open());
+                Environment.SetEnvironmentVariable("SYVIREL_STUB_CAMERAS", null);
+                factory.UpdateCameraList(CFactory.EDriverType.Undefined);
+                CCamera camera = factory.CameraList.Single();
+                Assert.Equal(Success, camera.Open());
+                camera.GetNode("Height").Value = 64L;
+                Assert.Equal(Success, camera.StartImageAcquisition(true, 2));
+                Assert.Equal(64, Marshal.ReadInt32(camera.WindowHandle, 28));
+                camera.StopImageAcquisition();
+                Assert.Equal(Success, camera.StartImageAcquisition(true, 2, 0u));
+                Assert.Equal(64, Marshal.ReadInt32(camera.WindowHandle, 28));
+                camera.StopImageAcquisition();
+            }
         }
 
         [Fact]
@@ -355,6 +401,9 @@ namespace SyviRel.Tests
                 Assert.Equal(Success, camera.SaveLastRawFrame(raw + ".jpg", Jai_FactoryWrapper.ESaveFileFormat.Jpeg, 80));
                 Assert.Equal(Success, camera.SaveLastFrameRaw(raw));
                 Assert.Equal(Success, camera.SaveLastRawFrameRaw(raw + "2"));
+                string nowhere = Path.Combine(DataFolder, "missing", "frame");
+                Assert.Equal(Jai_FactoryWrapper.EFactoryError.FileIO, camera.SaveLastFrame(nowhere + ".tif"));
+                Assert.Equal(Jai_FactoryWrapper.EFactoryError.FileIO, camera.SaveLastRawFrame(nowhere + ".jpg", Jai_FactoryWrapper.ESaveFileFormat.Jpeg, 80));
 
                 foreach (string file in new[] { bmp, tif, jpg, raw + ".bmp", raw + ".tif", raw + ".jpg" })
                 {
@@ -591,6 +640,8 @@ namespace SyviRel.Tests
                 Assert.Equal(Success, Jai_FactoryWrapper.J_Image_Processing(ref image, ref output, lens, false));
                 Assert.Equal(pixels, outPixels);
                 Assert.Equal(Success, Jai_FactoryWrapper.J_Image_ProcessingFree(ref image, ref lens));
+                // The freed map is gone from the struct too
+                Assert.Equal(Jai_FactoryWrapper.EFactoryError.InvalidParameter, Jai_FactoryWrapper.J_Image_Processing(ref image, ref output, lens, false));
                 outPin.Free();
             }
             finally

@@ -304,7 +304,8 @@ namespace SyviRel.Tests
                 uint[] blocks = Enumerable.Range(0, 3).Select(i => camera.GetAsyncRecordedImage(i).BlockID).ToArray();
                 Assert.Equal(new[] { blocks[0], blocks[0] + 1, blocks[0] + 2 }, blocks);
                 Assert.True(blocks[2] >= 6);
-                Assert.True(blocks[2] <= last);
+                // The frame in hand at the stop may be recorded before it is counted
+                Assert.True(blocks[2] <= last + 1);
 
                 // A new recording frees the old one
                 camera.StartAsyncImageRecording(2, CCamera.AsyncImageRecordingMode.List, 0);
