@@ -415,8 +415,9 @@ namespace SyviRel
             CNode payloadSizeNode = GetNode("PayloadSize");
 
             
-            // A very large maximum width or height means the buffer is sized from the current Width and
-            // Height. Otherwise it is sized from their maximums, so later ROI changes still fit.
+            // A very large maximum width or height means the buffer is sized from the current
+            // Width and Height. Otherwise it is sized from their maximums, so later ROI changes
+            // still fit.
             if ((System.Convert.ToInt32(node.Max) >= 16383) ||
                 (System.Convert.ToInt32(heightNode.Max) >= 16383) ||
                 (System.Convert.ToInt32(node.Max) >= 65535) ||
