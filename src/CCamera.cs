@@ -612,9 +612,7 @@ namespace SyviRel
             // re-reading config or restarting threads.
             if (_IsOpen)
             {
-                return (
-                Jai_FactoryWrapper.EFactoryError.Success
-                 );
+                return Jai_FactoryWrapper.EFactoryError.Success;
             }
 
             // CameraHandle is only meaningful when this call succeeds. Everything below depends on
@@ -625,8 +623,8 @@ namespace SyviRel
             if (err == Jai_FactoryWrapper.EFactoryError.Success)
             {
                 bReadOnly = false;
-                StringBuilder String256 = new StringBuilder(100);
-                uint is_str256_len = (uint)String256.Capacity;
+                StringBuilder InfoStringBuffer = new StringBuilder(100);
+                uint BufferSize = (uint)InfoStringBuffer.Capacity;
 
                 // _IsOpen is set before the config reads. If any of them fails, Open returns the
                 // error and leaves the camera marked open with the handle live, and a later Open
@@ -638,134 +636,134 @@ namespace SyviRel
                 // The length is in/out, so it is reset to the full buffer capacity before each
                 // call. Otherwise a shorter value written by the previous call would cap the next
                 // read.
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.ModelName, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.ModelName, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigModelName = String256.ToString();
+                _ConfigModelName = InfoStringBuffer.ToString();
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.VendorName, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.VendorName, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigVendorName = String256.ToString();
+                _ConfigVendorName = InfoStringBuffer.ToString();
 
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.ToolTip, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.ToolTip, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigToolTip = String256.ToString();
+                _ConfigToolTip = InfoStringBuffer.ToString();
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.StandardNameSpace, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.StandardNameSpace, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigStandardNameSpace = String256.ToString();
+                _ConfigStandardNameSpace = InfoStringBuffer.ToString();
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.GenApiVersion, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.GenApiVersion, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigGenApiVersion = String256.ToString();
+                _ConfigGenApiVersion = InfoStringBuffer.ToString();
 
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.SchemaVersion, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.SchemaVersion, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigSchemaVersion = String256.ToString();
+                _ConfigSchemaVersion = InfoStringBuffer.ToString();
 
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.DeviceVersion, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.DeviceVersion, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigDeviceVersion = String256.ToString();
+                _ConfigDeviceVersion = InfoStringBuffer.ToString();
 
 
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.ProductGuid, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.ProductGuid, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigProductGuid = String256.ToString();
+                _ConfigProductGuid = InfoStringBuffer.ToString();
 
 
-                is_str256_len = (uint)String256.Capacity;
+                BufferSize = (uint)InfoStringBuffer.Capacity;
                 err = Jai_FactoryWrapper.J_Camera_GetConfigInfo(CameraHandle,
-                     Jai_FactoryWrapper.EConfInfoType.VersionGuid, String256, ref is_str256_len);
+                     Jai_FactoryWrapper.EConfInfoType.VersionGuid, InfoStringBuffer, ref BufferSize);
 
                 if (err != Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     return err;
                 }
 
-                _ConfigVersionGuid = String256.ToString();
+                _ConfigVersionGuid = InfoStringBuffer.ToString();
 
 
                 err = Jai_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, "PixelFormat", out IntPtr myNodeHandle);
 
                 if (err == Jai_FactoryWrapper.EFactoryError.Success)
                 {
-                    is_str256_len = (uint)String256.Capacity;
+                    BufferSize = (uint)InfoStringBuffer.Capacity;
 
                     err = Jai_FactoryWrapper.J_Node_GetValueString(myNodeHandle, false,
-                        String256, ref is_str256_len);
+                        InfoStringBuffer, ref BufferSize);
 
                     if (err == Jai_FactoryWrapper.EFactoryError.Success)
                     {
                         // Colour-sensor detection is only a case-insensitive substring test on the
                         // current PixelFormat value. If the name lookup succeeds but reading the
                         // value fails, _IsBayerCamera keeps its previous value.
-                        if (String256.ToString().ToUpper().Contains("BAY"))
+                        if (InfoStringBuffer.ToString().ToUpper().Contains("BAY"))
                         {
                             _IsBayerCamera = true;
                         }
@@ -799,18 +797,18 @@ namespace SyviRel
                 }
 
                 //Get Device Tick Frequency - required for Chunk Data
-                Byte[] byteArray = new Byte[8];
+                Byte[] FreqBytes = new Byte[8];
                 // The buffer is pinned so the native read can write into it through a raw pointer.
                 // The handle must be freed on every path, otherwise the array stays pinned for the
                 // life of the process.
-                GCHandle pVideoBufferHandle =
-                    GCHandle.Alloc(byteArray, GCHandleType.Pinned);
-                IntPtr pNewDataBuffer = pVideoBufferHandle.AddrOfPinnedObject();
+                GCHandle FreqHandle =
+                    GCHandle.Alloc(FreqBytes, GCHandleType.Pinned);
+                IntPtr FreqData = FreqHandle.AddrOfPinnedObject();
                 UInt32 readLength = 8;
 
                 if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle,
-                    2364,
-                    pNewDataBuffer, ref readLength) == Jai_FactoryWrapper.EFactoryError.Success)
+                    0x093C,
+                    FreqData, ref readLength) == Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     // The eight bytes at this register are read as one big-endian 64-bit value and
                     // then byte-swapped to host order. Convert.ToUInt64 throws OverflowException
@@ -818,28 +816,28 @@ namespace SyviRel
                     // is set. If the read fails, _TickFrequency keeps its previous value.
                     _TickFrequency = Convert.ToUInt64(
                         System.Net.IPAddress.HostToNetworkOrder(
-                        Marshal.ReadInt64(pNewDataBuffer))
+                        Marshal.ReadInt64(FreqData))
                         );
                 }
 
                 // This is reached whether or not the read succeeded, so the pin is always
                 // released.
-                pVideoBufferHandle.Free();
+                FreqHandle.Free();
 
                 Byte[] DeviceClassBytes = new Byte[4];
-                GCHandle pVideoBufferHandle1 =
+                GCHandle DeviceClassHandle =
                     GCHandle.Alloc(DeviceClassBytes, GCHandleType.Pinned);
-                IntPtr pNewDataBuffer1 = pVideoBufferHandle1.AddrOfPinnedObject();
-                UInt32 readLength1 = 4;
+                IntPtr DeviceClassData = DeviceClassHandle.AddrOfPinnedObject();
+                readLength = 4;
 
                 if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle,
-                    4,
-                    pNewDataBuffer1, ref readLength1) == Jai_FactoryWrapper.EFactoryError.Success)
+                    0x0004,
+                    DeviceClassData, ref readLength) == Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     // Camera registers are big-endian; HostToNetworkOrder swaps the bytes on a
                     // little-endian host, and because the swap is symmetric it converts network
                     // order to host order here too.
-                    int deviceClass = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(pNewDataBuffer1));
+                    int deviceClass = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(DeviceClassData));
 
                     // Only bits 1 and 2 of the register are kept. Shifting right by one maps them
                     // onto EDeviceClass, so a raw value of 0x04 gives 2, Transceiver. A result of
@@ -853,7 +851,7 @@ namespace SyviRel
                 }
 
                 // This releases the pin on the 4-byte buffer whether or not the read succeeded.
-                pVideoBufferHandle1.Free();
+                DeviceClassHandle.Free();
 
                 // Node callbacks are registered before the connection status is set and before the
                 // worker threads start, so setting-change notifications are wired up by the time
