@@ -519,8 +519,8 @@ namespace SyviRel
                     }
 
                     // Store to member object
-                    AquBufferList.Add(gch);
-                    AquBufferIDList.Add(hBuffer);
+                    AcqBufferList.Add(gch);
+                    AcqBufferIDList.Add(hBuffer);
 
                     // Add number of buffer
                     m_iValidBuffers++;
@@ -548,15 +548,15 @@ namespace SyviRel
             for (int i = 0; i < m_iValidBuffers; i++)
             {
                 // Revoke buffer
-                J_DataStream_RevokeBuffer(StreamHandle, AquBufferIDList[i], ref ipBuffer, ref ipBufferToken);
-                if (AquBufferList[i].IsAllocated)
+                J_DataStream_RevokeBuffer(StreamHandle, AcqBufferIDList[i], ref ipBuffer, ref ipBufferToken);
+                if (AcqBufferList[i].IsAllocated)
                 {
-                    AquBufferList[i].Free();
+                    AcqBufferList[i].Free();
                 }
             }
 
-            AquBufferList.Clear();
-            AquBufferIDList.Clear();
+            AcqBufferList.Clear();
+            AcqBufferIDList.Clear();
 
             // Forces a collection so the large arrays that were just unpinned are reclaimed right
             // away instead of piling up across start/stop cycles.

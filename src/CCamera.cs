@@ -93,8 +93,8 @@ namespace SyviRel
 
         bool b_ColorInterpolate = true;
 
-        List<GCHandle> AquBufferList = new List<GCHandle>();
-        List<IntPtr> AquBufferIDList = new List<IntPtr>();
+        List<GCHandle> AcqBufferList = new List<GCHandle>();
+        List<IntPtr> AcqBufferIDList = new List<IntPtr>();
 
         #endregion
 
@@ -227,17 +227,17 @@ namespace SyviRel
                 // calling native code. With a handle, any error throws.
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
                     // The stream-info struct is read through an 8-byte in/out length, enough for
                     // the 64-bit counters. The same size is passed for the boolean query.
-                    UInt32 is_int8_len = 8;
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
-                        Jai_FactoryWrapper.EStreamInfoCmd.ISGRABBING, ref myInt64Struct, ref is_int8_len);
+                        Jai_FactoryWrapper.EStreamInfoCmd.ISGRABBING, ref myStreamInfo, ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.IsGrabbing;
+                    return myStreamInfo.IsGrabbing;
                 }
                 else
                     return false;
@@ -253,16 +253,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
-                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_DELIVERED, ref myInt64Struct,
-                        ref is_int64_len);
+                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_DELIVERED, ref myStreamInfo,
+                        ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfFramesDelivered;
+                    return myStreamInfo.NumOfFramesDelivered;
                 }
                 else
                     return 0;
@@ -278,16 +278,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
                         Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_LOST_QUEUE_UNDERRUN,
-                        ref myInt64Struct, ref is_int64_len);
+                        ref myStreamInfo, ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfFramesLostQueueUnderrun;
+                    return myStreamInfo.NumOfFramesLostQueueUnderrun;
                 }
                 else
                     return 0;
@@ -304,16 +304,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
                         Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_ANNOUNCED,
-                        ref myInt64Struct, ref is_int64_len);
+                        ref myStreamInfo, ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfBuffersAnnounced;
+                    return myStreamInfo.NumOfBuffersAnnounced;
                 }
                 else
                     return 0;
@@ -329,16 +329,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
-                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_QUEUED, ref myInt64Struct,
-                        ref is_int64_len);
+                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_QUEUED, ref myStreamInfo,
+                        ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfFramesQueued;
+                    return myStreamInfo.NumOfFramesQueued;
                 }
                 else
                     return 0;
@@ -354,16 +354,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
-                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_AWAIT_DELIVERY, ref myInt64Struct,
-                        ref is_int64_len);
+                        Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_AWAIT_DELIVERY, ref myStreamInfo,
+                        ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfFramesAwaitingDelivery;
+                    return myStreamInfo.NumOfFramesAwaitingDelivery;
                 }
                 else
                     return 0;
@@ -379,16 +379,16 @@ namespace SyviRel
             {
                 if (StreamHandle != IntPtr.Zero)
                 {
-                    Jai_FactoryWrapper.StreamInfoStruct myInt64Struct = new Jai_FactoryWrapper.StreamInfoStruct();
-                    UInt32 is_int64_len = 8;
+                    Jai_FactoryWrapper.StreamInfoStruct myStreamInfo = new Jai_FactoryWrapper.StreamInfoStruct();
+                    UInt32 infoSize = 8;
 
                     Jai_FactoryWrapper.EFactoryError err = Jai_FactoryWrapper.J_DataStream_GetStreamInfo(StreamHandle,
                         Jai_FactoryWrapper.EStreamInfoCmd.NUMBER_OF_FRAMES_CORRUPT_ON_DELIEVRY,
-                         ref myInt64Struct, ref is_int64_len);
+                         ref myStreamInfo, ref infoSize);
 
                     Jai_FactoryWrapper.ThrowFactoryException(err);
 
-                    return myInt64Struct.NumOfFramesCorruptOnDelivery;
+                    return myStreamInfo.NumOfFramesCorruptOnDelivery;
                 }
                 else
                     return 0;
