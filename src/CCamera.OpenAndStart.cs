@@ -10,7 +10,7 @@ namespace SyviRel
     {
         #region Private Methods
 
-        #region Open
+        #region Open and Close
 
         /// <summary>
         /// Opens the camera through J_Camera_OpenMc with McIP and fills the cached configuration
@@ -227,7 +227,7 @@ namespace SyviRel
             return error;
         }
 
-        #endregion Close
+        #endregion Open and Close
 
         #region Form
 
@@ -410,7 +410,7 @@ namespace SyviRel
                 Jai_FactoryWrapper.J_Camera_InvalidateNodes(CameraHandle);
 
             int Width = 0, Height = 0;
-            CNode node = GetNode("Width");
+            CNode widthNode = GetNode("Width");
             CNode heightNode = GetNode("Height");
             CNode payloadSizeNode = GetNode("PayloadSize");
 
@@ -418,18 +418,18 @@ namespace SyviRel
             // A very large maximum width or height means the buffer is sized from the current
             // Width and Height. Otherwise it is sized from their maximums, so later ROI changes
             // still fit.
-            if ((System.Convert.ToInt32(node.Max) >= 16383) ||
+            if ((System.Convert.ToInt32(widthNode.Max) >= 16383) ||
                 (System.Convert.ToInt32(heightNode.Max) >= 16383) ||
-                (System.Convert.ToInt32(node.Max) >= 65535) ||
+                (System.Convert.ToInt32(widthNode.Max) >= 65535) ||
                 (System.Convert.ToInt32(heightNode.Max) >= 65535))
             {
                 // Set Max Buffer Width to node Value otherwise image will be scrambled
-                Width = System.Convert.ToInt32(node.Value);
+                Width = System.Convert.ToInt32(widthNode.Value);
                 Height = System.Convert.ToInt32(heightNode.Value);
             }
             else
             {
-                Width = System.Convert.ToInt32(node.Max);
+                Width = System.Convert.ToInt32(widthNode.Max);
                 Height = System.Convert.ToInt32(heightNode.Max);
             }
 
@@ -444,14 +444,14 @@ namespace SyviRel
                 return error;
             }
 
-            Int64 iPixelForamt = 0;
-            error = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref iPixelForamt);
+            Int64 iPixelFormat = 0;
+            error = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref iPixelFormat);
             if (error != Jai_FactoryWrapper.EFactoryError.Success)
             {
                 return error;
             }
             // The Int64 node value is narrowed to uint before it is cast to the enum.
-            Jai_FactoryWrapper.EPixelFormatType sPixelFormat = (Jai_FactoryWrapper.EPixelFormatType)(uint)iPixelForamt;
+            Jai_FactoryWrapper.EPixelFormatType sPixelFormat = (Jai_FactoryWrapper.EPixelFormatType)(uint)iPixelFormat;
             Jai_FactoryWrapper.GetPixelTypeMemorySize(sPixelFormat);
 
             // Setup Image Size
