@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using SyviRel;
 
 namespace SyviRel
 {
@@ -59,18 +58,18 @@ namespace SyviRel
                 return factoryError;
             }
 
-            long PixelType = 0L;
-            factoryError = J_Node_GetValueInt64(hNode, false, ref PixelType);
+            long pixelType = 0L;
+            factoryError = J_Node_GetValueInt64(hNode, false, ref pixelType);
             if (factoryError != EFactoryError.Success)
             {
                 return factoryError;
             }
 
-            EPixelFormatType currentPixelFormatType = (EPixelFormatType)PixelType;
+            EPixelFormatType currentPixelFormatType = (EPixelFormatType)pixelType;
             // Called for its effect on the pixel memory size before buffers are sized.
             GetPixelTypeMemorySize(currentPixelFormatType);
             SIZE maxSize = new SIZE(width, height);
-            IVWOptionValue IVWOptionValue = default;
+            IVWOptionValue optionValue = default;
 
             if (ShowWindow)
             {
@@ -146,10 +145,10 @@ namespace SyviRel
                             return factoryError;
                         }
 
-                        IVWOptionValue.BooleanValue = _EnableMouseZoom;
-                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseZoom, ref IVWOptionValue);
-                        IVWOptionValue.BooleanValue = _EnableMouseCursorDisplay;
-                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseCursor, ref IVWOptionValue);
+                        optionValue.BooleanValue = _EnableMouseZoom;
+                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseZoom, ref optionValue);
+                        optionValue.BooleanValue = _EnableMouseCursorDisplay;
+                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseCursor, ref optionValue);
                         factoryError = J_Image_SetViewWindowCallback(WindowHandle, IntPtr.Zero, myViewWindowEventDelegate);
                         // Keeps the frame rectangle as first opened. On stop, the difference from
                         // the current frame gives how much the user resized the window.
@@ -164,15 +163,15 @@ namespace SyviRel
                     {
                         // In the child case, the view fills the host control's client size.
                         Control childControl = Control.FromChildHandle(ChildWindowHandle);
-                        RECT liveWindowRect1 = new RECT(0, 0, childControl.Width, childControl.Height);
+                        RECT childWindowRect = new RECT(0, 0, childControl.Width, childControl.Height);
 
                         if (_StretchLiveVideo)
                         {
-                            factoryError = J_Image_OpenViewWindowEx(EIVWWindowType.ChildStretch, windowTitle, ref liveWindowRect1, ref maxSize, ChildWindowHandle, out WindowHandle);
+                            factoryError = J_Image_OpenViewWindowEx(EIVWWindowType.ChildStretch, windowTitle, ref childWindowRect, ref maxSize, ChildWindowHandle, out WindowHandle);
                         }
                         else
                         {
-                            factoryError = J_Image_OpenViewWindowEx(EIVWWindowType.Child, windowTitle, ref liveWindowRect1, ref maxSize, ChildWindowHandle, out WindowHandle);
+                            factoryError = J_Image_OpenViewWindowEx(EIVWWindowType.Child, windowTitle, ref childWindowRect, ref maxSize, ChildWindowHandle, out WindowHandle);
                         }
 
                         if (factoryError != EFactoryError.Success)
@@ -180,10 +179,10 @@ namespace SyviRel
                             return factoryError;
                         }
 
-                        IVWOptionValue.BooleanValue = _EnableMouseZoom;
-                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseZoom, ref IVWOptionValue);
-                        IVWOptionValue.BooleanValue = _EnableMouseCursorDisplay;
-                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseCursor, ref IVWOptionValue);
+                        optionValue.BooleanValue = _EnableMouseZoom;
+                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseZoom, ref optionValue);
+                        optionValue.BooleanValue = _EnableMouseCursorDisplay;
+                        factoryError = J_Image_SetViewWindowOption(WindowHandle, EIVWOptionType.MouseCursor, ref optionValue);
                         factoryError = J_Image_SetViewWindowCallback(WindowHandle, IntPtr.Zero, myViewWindowEventDelegate);
 
                         if (factoryError != EFactoryError.Success)
@@ -325,8 +324,8 @@ namespace SyviRel
                 AcquisitionCount = _AcquisitionCount
             };
 
-            ThreadStart m_Work_StreamThread = new ThreadStart(m_Work.StreamThread);
-            m_streamThread = new Thread(m_Work_StreamThread);
+            ThreadStart myThreadStarter = new ThreadStart(m_Work.StreamThread);
+            m_streamThread = new Thread(myThreadStarter);
 
             if (m_streamThread != null)
             {
@@ -484,28 +483,28 @@ namespace SyviRel
                     // The array stays pinned until UnPrepareBuffer frees its handle, so the
                     // address announced to the stream cannot move while the driver writes frames
                     // into it.
-                    long bADdr = gch.AddrOfPinnedObject().ToInt64();
-                    long nADdr = bADdr;
+                    long bufferAddress = gch.AddrOfPinnedObject().ToInt64();
+                    long alignedAddress = bufferAddress;
 
                     // 16-byte align
-                    long lamod = bADdr & 0x0F;
-                    if (lamod > 0)
+                    long misalignment = bufferAddress & 0x0F;
+                    if (misalignment > 0)
                     {
                         // Rounds the address up to the next 16-byte boundary. For example, an
-                        // address ending in 0x...A4 has lamod 4 and moves up 12 bytes to 0x...B0.
-                        // The 15 spare bytes allocated above ensure BufferSize bytes still fit
-                        // after this shift.
-                        nADdr = bADdr + (0x10 - lamod);
+                        // address ending in 0x...A4 has misalignment 4 and moves up 12 bytes to
+                        // 0x...B0. The 15 spare bytes allocated above ensure BufferSize bytes
+                        // still fit after this shift.
+                        alignedAddress = bufferAddress + (0x10 - misalignment);
                     }
 
                     // Create IntPtr for Announce buffer
-                    IntPtr pADdr = new IntPtr(nADdr);
+                    IntPtr alignedBuffer = new IntPtr(alignedAddress);
 
                     // Announce buffer
                     IntPtr hBuffer = IntPtr.Zero;
                     // On any announce or queue failure the loop stops, but buffers already queued
                     // are kept. The caller sees a partial count, and only zero counts as failure.
-                    if (J_DataStream_AnnounceBuffer(StreamHandle, pADdr, BufferSize, IntPtr.Zero, out hBuffer) != EFactoryError.Success)
+                    if (J_DataStream_AnnounceBuffer(StreamHandle, alignedBuffer, BufferSize, IntPtr.Zero, out hBuffer) != EFactoryError.Success)
                     {
                         gch.Free();
                         break;
