@@ -134,7 +134,7 @@ public partial class CCamera
                     {
                         image = new byte[ImageInfo.ImageSize];
                     }
-                    catch (System.OutOfMemoryException e)
+                    catch (System.OutOfMemoryException)
                     {
                         // When the allocation fails, the target count is set to the number already
                         // stored. The recording then ends cleanly with what it has.
@@ -287,7 +287,7 @@ public partial class CCamera
                 Marshal.Copy(ImageInfo.ImageBuffer, (byte[])LastRawImageInfoGch.Target, 0, Convert.ToInt32(ImageInfo.ImageSize));
             }
         }
-        catch (System.OutOfMemoryException e)
+        catch (System.OutOfMemoryException)
         {
         }
 
@@ -621,7 +621,7 @@ public partial class CCamera
             {
                 try
                 {
-                    int commandVal = Int32.Parse(cmd.FeatureValue);
+                    Int32.Parse(cmd.FeatureValue);
                     // A #Sleep value only has to parse as an Int32; negative values pass.
                     continue; // nothing to do - value can be any legal integer
                 }
@@ -643,9 +643,9 @@ public partial class CCamera
                     // A value with two parts must parse as a bool and then a uint.
                     if (parameters.Length == 2)
                     {
-                        bool b1 = bool.Parse(parameters[0]);     // singleframe
-                        uint u2 = uint.Parse(parameters[1]);     // frames to acquire
-                                                                 // Note: do not test uint.Parse < uint.MaxValue; uints() starting with a - sign will still parse as a successfull integer
+                        bool.Parse(parameters[0]);     // show window
+                        uint.Parse(parameters[1]);     // buffer count
+                        // Note: do not test uint.Parse < uint.MaxValue; uints() starting with a - sign will still parse as a successfull integer
                     }
                     continue; // nothing to do - values can be any legal integer
                 }
@@ -899,7 +899,7 @@ public partial class CCamera
     /// Every registered node whose handle matches gets the delegate call, so a node listed twice is
     /// reported twice.
     /// </summary>
-    private bool myNodeEventFunction(IntPtr nodeHandle)
+    private bool HandleNodeEvent(IntPtr nodeHandle)
     {
         foreach (CNode conf in _NodeEventList)
         {

@@ -909,7 +909,7 @@ namespace SyviRel
                             // it.
                             if (myNodeChangeDelegate == null)
                             {
-                                myNodeChangeDelegate = new Jai_FactoryWrapper.NodeChangeDelegate(myNodeEventFunction);
+                                myNodeChangeDelegate = new Jai_FactoryWrapper.NodeChangeDelegate(HandleNodeEvent);
                             }
 
                             _NodeEventList.Add(new CNode(NodeHandle));
