@@ -227,10 +227,10 @@ namespace SyviRel
                                 }
                                 break;
                             case Jai_FactoryWrapper.EConfNodeType.IEnumeration:
-                               CNode.IEnumValue[] enumernationValues = node.EnumValues;
-                                for(int i=0;i<enumernationValues.Length;++i)
+                               CNode.IEnumValue[] enumerationValues = node.EnumValues;
+                                for(int i=0;i<enumerationValues.Length;++i)
                                 {
-                                    CNode.IEnumValue enumValue = enumernationValues[i];
+                                    CNode.IEnumValue enumValue = enumerationValues[i];
                                     // Unavailable enumeration entries are skipped, so the script
                                     // never tries to select an entry the camera would reject.
                                     if (enumValue.IsAvailable)
@@ -345,20 +345,19 @@ namespace SyviRel
         }
 
 
-        unsafe public object GetNodeValue(string nodeName)
+        public object GetNodeValue(string nodeName)
         {
             IntPtr node;
             // Null is returned when no node has this name. Callers must tell this apart from a
             // node whose value is null.
             if (Jai_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, nodeName, out node) == Jai_FactoryWrapper.EFactoryError.Success)
             {
-                CNode dll_node = new CNode(node);
-                return dll_node.Value;
+                return new CNode(node).Value;
             }
             return null;
         }
 
-        unsafe public CNode GetNode(string nodeName)
+        public CNode GetNode(string nodeName)
         {
             IntPtr node;
             if (Jai_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, nodeName, out node) == Jai_FactoryWrapper.EFactoryError.Success)
@@ -368,7 +367,7 @@ namespace SyviRel
             return null;
         }
 
-        unsafe public List<CNode> GetSubFeatures(string ParentFeatureName)
+        public List<CNode> GetSubFeatures(string ParentFeatureName)
         {
             UInt32 n_NumberOfSubFeatures = 0;
             // Only the count decides how many nodes are fetched. An unknown parent name leaves the
@@ -388,7 +387,7 @@ namespace SyviRel
         }
        
 
-        unsafe public Jai_FactoryWrapper.EFactoryError SaveNextFrame(string FileName)
+        public Jai_FactoryWrapper.EFactoryError SaveNextFrame(string FileName)
         {
 
             // No frame can arrive while acquisition is stopped. This check stops the caller from
@@ -527,7 +526,7 @@ namespace SyviRel
             return Jai_FactoryWrapper.J_Image_Free(ref tempImageInfo);
         }
 
-        public unsafe Jai_FactoryWrapper.EFactoryError SaveLastRawFrame(string FileName, Jai_FactoryWrapper.ESaveFileFormat FileFormat, byte EncoderParameter)
+        public Jai_FactoryWrapper.EFactoryError SaveLastRawFrame(string FileName, Jai_FactoryWrapper.ESaveFileFormat FileFormat, byte EncoderParameter)
         {
 
             if (LastRawImageInfo.ImageBuffer == IntPtr.Zero)
