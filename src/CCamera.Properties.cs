@@ -265,7 +265,7 @@ namespace SyviRel
         [Category("Camera information")]
         [DisplayName("Camera connection status")]
         [Description("Camera connection status.\nThis status is maintained based on event from the Transport Layer")]
-        public Jai_FactoryWrapper.EDeviceConnectionType ConnectionStatus { get { return _ConnectionStatus; ; } }
+        public Jai_FactoryWrapper.EDeviceConnectionType ConnectionStatus { get { return _ConnectionStatus; } }
         [Category("Image Acquisition")]
         [DisplayName("Image acquisition running?")]
         [Description("Flag showing if the camera is currently streaming images to the PC")]
@@ -452,7 +452,7 @@ namespace SyviRel
         [Category("Camera information")]
         [DisplayName("User-defined name")]
         [Description("Used-defined Name obtained using the J_Factory_GetCameraInfo(). The camera does not need to be opened.")]
-        public string UserName { get { if (IsOpen) { object t_obj = GetNodeValue("DeviceUserID"); if(t_obj == null) { return(_UserName); } string t_name = t_obj.ToString(); if (t_name != null) { _UserName = t_name.ToString(); } } return (_UserName); } }
+        public string UserName { get { if (IsOpen) { object t_obj = GetNodeValue("DeviceUserID"); if(t_obj == null) { return(_UserName); } string t_name = t_obj.ToString(); if (t_name != null) { _UserName = t_name; } } return (_UserName); } }
         [Category("Camera information")]
         [DisplayName("Serial number")]
         [Description("Serial Number obtained using the J_Factory_GetCameraInfo(). The camera does not need to be opened.")]
@@ -645,7 +645,7 @@ namespace SyviRel
 
         #endregion
 
-        #region The LUT Valiables
+        #region Color Interpolation Variables
 
         /// <summary>
         /// RI is the color interpolation algorithm used unless another one is chosen.

@@ -12,7 +12,7 @@ namespace SyviRel
 	{
 		#region Inner class that listens for GEV events
 
-		private partial class GEVEventWork
+		private class GEVEventWork
 		{
 			public IntPtr GEVEventCondition = IntPtr.Zero;
 			public IntPtr CameraHandle = IntPtr.Zero;
@@ -347,7 +347,7 @@ namespace SyviRel
 
 		#endregion  // inner class for script
 
-		#region Delegates
+		#region Delegates and Enums
 
 		// Event to notify application that asynchronous image recording
 		// has finished
