@@ -24,7 +24,7 @@ namespace SyviRel
 
         /// <summary>
         /// If J_Node_GetName fails, every field keeps its default: NodeType stays UnknowNodeType
-        /// and the names stay empty. Other return codes stored in myRetVal are not checked, so a
+        /// and the names stay empty. Other return codes stored in myError are not checked, so a
         /// failed getter leaves its field at the default below.
         /// </summary>
         public CNode(IntPtr nodeHandle)
@@ -36,17 +36,17 @@ namespace SyviRel
             // it is reset to the full capacity before each string call that reuses myName.
             UInt32 bufLength = (UInt32)myName.Capacity;
 
-            EFactoryError myRetVal;
+            EFactoryError myError;
 
             if (Jai_FactoryWrapper.J_Node_GetName(nodeHandle, myName, ref bufLength, 0) == EFactoryError.Success)
             {
                 // All new nodes must read the basic properties
                 _Name = myName.ToString();
-                myRetVal = Jai_FactoryWrapper.J_Node_GetNameSpace(nodeHandle, ref _NameSpace);
+                myError = Jai_FactoryWrapper.J_Node_GetNameSpace(nodeHandle, ref _NameSpace);
 
                 UInt32 flag = 0;
 
-                myRetVal = Jai_FactoryWrapper.J_Node_GetIsCachable(nodeHandle, ref flag);
+                myError = Jai_FactoryWrapper.J_Node_GetIsCachable(nodeHandle, ref flag);
                 if (flag == 0)
                 {
                     _IsCachable = false;
@@ -55,10 +55,10 @@ namespace SyviRel
                 {
                     _IsCachable = true;
                 }
-                myRetVal = Jai_FactoryWrapper.J_Node_GetCachingMode(nodeHandle, ref _CachingMode);
-                myRetVal = Jai_FactoryWrapper.J_Node_GetPollingTime(nodeHandle, ref _PollingTime);
+                myError = Jai_FactoryWrapper.J_Node_GetCachingMode(nodeHandle, ref _CachingMode);
+                myError = Jai_FactoryWrapper.J_Node_GetPollingTime(nodeHandle, ref _PollingTime);
                 bufLength = (UInt32)myName.Capacity;
-                myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayName(nodeHandle, myName, ref bufLength);
+                myError = Jai_FactoryWrapper.J_Node_GetDisplayName(nodeHandle, myName, ref bufLength);
                 _DisplayName = myName.ToString();
                 // Fallback chain for an empty name text. DisplayName falls back to Name, ToolTip
                 // to DisplayName, and Description to ToolTip. A node with only a Name therefore
@@ -69,7 +69,7 @@ namespace SyviRel
                 }
 
                 bufLength = (UInt32)myName.Capacity;
-                myRetVal = Jai_FactoryWrapper.J_Node_GetToolTip(nodeHandle, myName, ref bufLength);
+                myError = Jai_FactoryWrapper.J_Node_GetToolTip(nodeHandle, myName, ref bufLength);
                 _ToolTip = myName.ToString();
                 if (_ToolTip == "")
                 {
@@ -77,17 +77,17 @@ namespace SyviRel
                 }
 
                 bufLength = (UInt32)myName.Capacity;
-                myRetVal = Jai_FactoryWrapper.J_Node_GetDescription(nodeHandle, myName, ref bufLength);
+                myError = Jai_FactoryWrapper.J_Node_GetDescription(nodeHandle, myName, ref bufLength);
                 _Description = myName.ToString();
                 if (Description == "")
                 {
                     _Description = _ToolTip;
                 }
                 bufLength = (UInt32)myName.Capacity;
-                myRetVal = Jai_FactoryWrapper.J_Node_GetEventID(nodeHandle, myName, ref bufLength);
+                myError = Jai_FactoryWrapper.J_Node_GetEventID(nodeHandle, myName, ref bufLength);
                 _EventID = myName.ToString();
 
-                myRetVal = Jai_FactoryWrapper.J_Node_GetIsStreamable(nodeHandle, ref flag);
+                myError = Jai_FactoryWrapper.J_Node_GetIsStreamable(nodeHandle, ref flag);
                 if (flag == 0)
                 {
                     _IsStreamable = false;
@@ -97,7 +97,7 @@ namespace SyviRel
                     _IsStreamable = true;
                 }
 
-                myRetVal = Jai_FactoryWrapper.J_Node_GetIsDeprecated(nodeHandle, ref flag);
+                myError = Jai_FactoryWrapper.J_Node_GetIsDeprecated(nodeHandle, ref flag);
                 if (flag == 0)
                 {
                     _IsDeprecated = false;
@@ -107,15 +107,13 @@ namespace SyviRel
                     _IsDeprecated = true;
                 }
 
-                myRetVal = Jai_FactoryWrapper.J_Node_GetIsSelector(nodeHandle, ref flag);
+                myError = Jai_FactoryWrapper.J_Node_GetIsSelector(nodeHandle, ref flag);
                 if (flag != 0)
                 {
                     _IsSelector = true;
 
                     UInt32 myCounter = 0;
-                    // A return value of zero is treated as success here, the same as
-                    // EFactoryError.Success elsewhere.
-                    if ((Jai_FactoryWrapper.J_Node_GetNumOfSelectedFeatures(nodeHandle, ref myCounter) == 0) && (myCounter > 0))
+                    if ((Jai_FactoryWrapper.J_Node_GetNumOfSelectedFeatures(nodeHandle, ref myCounter) == EFactoryError.Success) && (myCounter > 0))
                     {
                         _SelectedNodes.Clear();
                         for (UInt32 i = 0; i < myCounter; i++)
@@ -124,7 +122,7 @@ namespace SyviRel
                             // The node itself is skipped. Each selected feature gets a new CNode,
                             // whose constructor runs this same code, so building a selector also
                             // builds the whole tree of nodes it selects.
-                            if ((Jai_FactoryWrapper.J_Node_GetSelectedFeatureByIndex(nodeHandle, i, out myNodeHandle) == 0) && (myNodeHandle != _NodeHandle))
+                            if ((Jai_FactoryWrapper.J_Node_GetSelectedFeatureByIndex(nodeHandle, i, out myNodeHandle) == EFactoryError.Success) && (myNodeHandle != _NodeHandle))
                             {
                                 _SelectedNodes.Add(new CNode(myNodeHandle));
                             }
@@ -138,7 +136,7 @@ namespace SyviRel
                 UInt32 counter = 0;
                 // Only the names of selecting nodes are stored, not CNode objects, so this
                 // direction does not build more nodes.
-                if ((Jai_FactoryWrapper.J_Node_GetNumOfSelectingFeatures(nodeHandle, ref counter) == 0) && (counter > 0))
+                if ((Jai_FactoryWrapper.J_Node_GetNumOfSelectingFeatures(nodeHandle, ref counter) == EFactoryError.Success) && (counter > 0))
                 {
                     _SelectingNodeNames.Clear();
                     for (UInt32 i = 0; i < counter; i++)
@@ -154,32 +152,32 @@ namespace SyviRel
                         }
                     }
                 }
-                myRetVal = Jai_FactoryWrapper.J_Node_GetType(nodeHandle, ref _NodeType);
-                myRetVal = Jai_FactoryWrapper.J_Node_GetAlias(nodeHandle, out _AliasNodeHandle);
+                myError = Jai_FactoryWrapper.J_Node_GetType(nodeHandle, ref _NodeType);
+                myError = Jai_FactoryWrapper.J_Node_GetAlias(nodeHandle, out _AliasNodeHandle);
 
                 // Alias handles, notation and precision are read only for the types listed here.
                 // For every other type they stay IntPtr.Zero, _UndefinedEDisplayNotation and the
                 // default precision of 4.
                 if (NodeType == EConfNodeType.IFloat)
                 {
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetIntAlias(nodeHandle, ref _IntegerAliasNodeHandle);
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetEnumAlias(nodeHandle, ref _EnumAliasNodeHandle);
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayNotation(nodeHandle, ref _DisplayNotation);
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayPrecision(nodeHandle, ref _DisplayPrecision);
+                    myError = Jai_FactoryWrapper.J_Node_GetIntAlias(nodeHandle, ref _IntegerAliasNodeHandle);
+                    myError = Jai_FactoryWrapper.J_Node_GetEnumAlias(nodeHandle, ref _EnumAliasNodeHandle);
+                    myError = Jai_FactoryWrapper.J_Node_GetDisplayNotation(nodeHandle, ref _DisplayNotation);
+                    myError = Jai_FactoryWrapper.J_Node_GetDisplayPrecision(nodeHandle, ref _DisplayPrecision);
                 }
                 else if (NodeType == EConfNodeType.ISwissKnife)
                 {
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayNotation(nodeHandle, ref _DisplayNotation);
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayPrecision(nodeHandle, ref _DisplayPrecision);
+                    myError = Jai_FactoryWrapper.J_Node_GetDisplayNotation(nodeHandle, ref _DisplayNotation);
+                    myError = Jai_FactoryWrapper.J_Node_GetDisplayPrecision(nodeHandle, ref _DisplayPrecision);
                 }
                 else if (NodeType == EConfNodeType.IInteger)
                 {
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetFloatAlias(nodeHandle, ref _FloatAliasNodeHandle);
+                    myError = Jai_FactoryWrapper.J_Node_GetFloatAlias(nodeHandle, ref _FloatAliasNodeHandle);
                 }
                 else if (NodeType == EConfNodeType.IEnumeration)
                 {
                     UInt32 numOfEnumEntries = 0;
-                    myRetVal = Jai_FactoryWrapper.J_Node_GetNumOfEnumEntries(nodeHandle, ref numOfEnumEntries);
+                    myError = Jai_FactoryWrapper.J_Node_GetNumOfEnumEntries(nodeHandle, ref numOfEnumEntries);
                     if (numOfEnumEntries != 0)
                     {
                         // Filled once at construction. The EnumValues getter rebuilds this array
@@ -188,15 +186,15 @@ namespace SyviRel
                         for (UInt32 enumIdx = 0; enumIdx < numOfEnumEntries; enumIdx++)
                         {
                             IntPtr enumEntryNodeHandle;
-                            myRetVal = Jai_FactoryWrapper.J_Node_GetEnumEntryByIndex(nodeHandle, enumIdx, out enumEntryNodeHandle);
+                            myError = Jai_FactoryWrapper.J_Node_GetEnumEntryByIndex(nodeHandle, enumIdx, out enumEntryNodeHandle);
 
                             EConfAccessMode myEnumEntryAccessMode = EConfAccessMode._UndefinedAccesMode;
-                            myRetVal = Jai_FactoryWrapper.J_Node_GetAccessMode(enumEntryNodeHandle, ref myEnumEntryAccessMode);
+                            myError = Jai_FactoryWrapper.J_Node_GetAccessMode(enumEntryNodeHandle, ref myEnumEntryAccessMode);
 
                             Int64 enumEntryValue = 0;
 
                             bufLength = (UInt32)myName.Capacity;
-                            myRetVal = Jai_FactoryWrapper.J_Node_GetName(enumEntryNodeHandle, myName, ref bufLength, 0);
+                            myError = Jai_FactoryWrapper.J_Node_GetName(enumEntryNodeHandle, myName, ref bufLength, 0);
                             // Strips the prefix "EnumEntry_", the node name and one separator
                             // character. For example, with node "GainMode" the entry
                             // "EnumEntry_GainMode_Low" is cut at 10 + 8 + 1 = 19, which gives
@@ -205,7 +203,7 @@ namespace SyviRel
                             string enumEntryName = myName.ToString().Substring(("EnumEntry_".Length + _Name.Length + 1));
 
                             bufLength = (UInt32)myName.Capacity;
-                            myRetVal = Jai_FactoryWrapper.J_Node_GetDisplayName(enumEntryNodeHandle, myName, ref bufLength);
+                            myError = Jai_FactoryWrapper.J_Node_GetDisplayName(enumEntryNodeHandle, myName, ref bufLength);
                             string enumEntryDisplayName = myName.ToString();
                             // Entries follow the same fallback rule as nodes: an empty display
                             // name becomes the stripped name, and an empty description becomes the
@@ -216,7 +214,7 @@ namespace SyviRel
                             }
 
                             bufLength = (UInt32)myName.Capacity;
-                            myRetVal = Jai_FactoryWrapper.J_Node_GetDescription(enumEntryNodeHandle, myName, ref bufLength);
+                            myError = Jai_FactoryWrapper.J_Node_GetDescription(enumEntryNodeHandle, myName, ref bufLength);
                             string enumEntryDescription = myName.ToString();
                             if (enumEntryDescription == "")
                             {
@@ -238,7 +236,7 @@ namespace SyviRel
                 UInt32 myDummyTextLength = (UInt32)myDummyText.Capacity;
                 // The representation comes from a named custom property. The second text buffer is
                 // filled by the call but not used.
-                if ((Jai_FactoryWrapper.J_Node_GetPropertyByName(NodeHandle, "Representation", myRepresentationPropertyValue, ref myRepresentationPropertyValueLength, myDummyText, ref myDummyTextLength) == 0)
+                if ((Jai_FactoryWrapper.J_Node_GetPropertyByName(NodeHandle, "Representation", myRepresentationPropertyValue, ref myRepresentationPropertyValueLength, myDummyText, ref myDummyTextLength) == EFactoryError.Success)
                     && (!myRepresentationPropertyValue.ToString().Equals("")))
                 {
                     // Enum.Parse throws ArgumentException if the text does not match an
@@ -249,7 +247,7 @@ namespace SyviRel
                 // read the unit property
                 StringBuilder myUnitPropertyValue = new StringBuilder(100);
                 UInt32 myUnitPropertyValueLength = (UInt32)myUnitPropertyValue.Capacity; 
-                if ((Jai_FactoryWrapper.J_Node_GetUnit(NodeHandle, myUnitPropertyValue, ref myUnitPropertyValueLength) == 0)
+                if ((Jai_FactoryWrapper.J_Node_GetUnit(NodeHandle, myUnitPropertyValue, ref myUnitPropertyValueLength) == EFactoryError.Success)
                     && (!myUnitPropertyValue.ToString().Equals("")))
                 {
                     _Unit = myUnitPropertyValue.ToString();
@@ -262,7 +260,7 @@ namespace SyviRel
                 // and the DocuURL
                 StringBuilder myDocuURL = new StringBuilder(100);
                 UInt32 myDocuURLLength = (UInt32)myDocuURL.Capacity;
-                if ((Jai_FactoryWrapper.J_Node_GetDocuURL(NodeHandle, myDocuURL, ref myDocuURLLength) == 0)
+                if ((Jai_FactoryWrapper.J_Node_GetDocuURL(NodeHandle, myDocuURL, ref myDocuURLLength) == EFactoryError.Success)
                     && (!myDocuURL.ToString().Equals("")))
                 {
                     _DocuURL = myDocuURL.ToString();
@@ -611,7 +609,7 @@ namespace SyviRel
                 {
                     Jai_FactoryWrapper.ThrowFactoryException(Jai_FactoryWrapper.J_Node_GetAccessMode(NodeHandle, ref myAccessMode));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return myAccessMode;
@@ -624,7 +622,7 @@ namespace SyviRel
                 {
                     Jai_FactoryWrapper.ThrowFactoryException(Jai_FactoryWrapper.J_Node_ImposeAccessMode(NodeHandle, value));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
   
@@ -641,7 +639,7 @@ namespace SyviRel
                 {
                     Jai_FactoryWrapper.ThrowFactoryException(Jai_FactoryWrapper.J_Node_GetVisibility(NodeHandle,ref visibility));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 return visibility;
@@ -652,7 +650,7 @@ namespace SyviRel
                 {
                     Jai_FactoryWrapper.ThrowFactoryException(Jai_FactoryWrapper.J_Node_ImposeVisibility(NodeHandle, value));
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
             }
@@ -927,7 +925,7 @@ namespace SyviRel
                 UInt32 stringbuilderBufferLength = 0;
                 IntPtr buffPointer = IntPtr.Zero;
 
-                EFactoryError myRetValue = EFactoryError.Success;
+                EFactoryError myError = EFactoryError.Success;
 
                 if (NodeType != EConfNodeType.UnknowNodeType)
                 {
@@ -935,14 +933,12 @@ namespace SyviRel
                     {
                         case EConfNodeType.INode:
                             {
-                                string str = "INode: " + Name;
-                                myRetVal = str;
+                                myRetVal = "INode: " + Name;
                             }
                             break;
                         case EConfNodeType.ICategory:
                             {
-                                string str = "ICategory: " + Name;
-                                myRetVal = str;
+                                myRetVal = "ICategory: " + Name;
                             }
                             break;
                         case EConfNodeType.IInteger:
@@ -951,7 +947,7 @@ namespace SyviRel
                             // switch between live and cached values at runtime.
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
                                 myRetVal = myInt64Value;
                             }
                             else
@@ -966,7 +962,7 @@ namespace SyviRel
                             {
                                 // Each read of EnumValues rebuilds the entry array from the node,
                                 // and the loop reads it on every iteration.
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
                                 for (int i = 0; i < EnumValues.Length; i++)
                                 {
                                     if (EnumValues[i].Value == myInt64Value)
@@ -1014,8 +1010,8 @@ namespace SyviRel
                                 Byte[] registerBytes = new Byte[myLength];
                                 GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 buffPointer = gchandle.AddrOfPinnedObject();
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
-                                if (myRetValue == EFactoryError.Success)
+                                myError = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
+                                if (myError == EFactoryError.Success)
                                 {
                                     // For example, register bytes 00 00 01 00 give the value 256.
                                     // The swap is applied only after a successful read.
@@ -1041,7 +1037,7 @@ namespace SyviRel
                             {
                                 GCHandle gchandle = GCHandle.Alloc(arrayByte, GCHandleType.Pinned);
                                 buffPointer = gchandle.AddrOfPinnedObject();
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
                                 gchandle.Free();
                                 myRetVal = arrayByte;
                             }
@@ -1055,7 +1051,7 @@ namespace SyviRel
                             doubleValue = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
                                 myRetVal = doubleValue;
                             }
                             else
@@ -1073,7 +1069,7 @@ namespace SyviRel
                                 Byte[] registerBytes = new Byte[myLength];
                                 GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 buffPointer = gchandle.AddrOfPinnedObject();
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueRegister(NodeHandle, buffPointer, myLength);
                                 gchandle.Free();
 
                                 SwapRegisterElements(registerBytes, myLength);
@@ -1093,7 +1089,7 @@ namespace SyviRel
                             doubleValue = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
                                 myRetVal = doubleValue;
                             }
                             else
@@ -1105,7 +1101,7 @@ namespace SyviRel
                             myInt64Value = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
                                 myRetVal = myInt64Value;
                             }
                             else
@@ -1117,7 +1113,7 @@ namespace SyviRel
                             myInt64Value = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
                                 myRetVal = myInt64Value;
                             }
                             else
@@ -1131,7 +1127,7 @@ namespace SyviRel
 
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
                                 myRetVal = stringbuilder.ToString();
                             }
                             else
@@ -1145,7 +1141,7 @@ namespace SyviRel
 
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
                                 myRetVal = stringbuilder.ToString();
                             }
                             else
@@ -1160,7 +1156,7 @@ namespace SyviRel
 
                                 if (IsReadable)
                                 {
-                                    myRetValue = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
+                                    myError = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
                                     // Boolean is read through its string form. Only the exact text
                                     // "1" gives true.
                                     if (stringbuilder.ToString().Equals("1"))
@@ -1190,15 +1186,14 @@ namespace SyviRel
                         case EConfNodeType.ICommand:
                             // Command nodes have no value. This text is shown in the grid, and
                             // writing any value through the setter executes the command.
-                            string stri = "Push to Execute Command ---->";
-                            myRetVal = stri;
+                            myRetVal = "Push to Execute Command ---->";
                             break;
                         case EConfNodeType.IConverter:
 
                             doubleValue = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueDouble(NodeHandle, false, ref doubleValue);
                                 myRetVal = doubleValue;
                             }
                             else
@@ -1210,7 +1205,7 @@ namespace SyviRel
                             myInt64Value = 0;
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueInt64(NodeHandle, false, ref myInt64Value);
                                 myRetVal = myInt64Value;
                             }
                             else
@@ -1224,7 +1219,7 @@ namespace SyviRel
 
                             if (IsReadable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
+                                myError = Jai_FactoryWrapper.J_Node_GetValueString(NodeHandle, false, stringbuilder, ref stringbuilderBufferLength);
                                 myRetVal = stringbuilder.ToString();
                             }
                             else
@@ -1236,20 +1231,19 @@ namespace SyviRel
                 }
                 else
                 {
-                    string str = "UnknowNodeType: " + Name;
-                    myRetVal = str;
+                    myRetVal = "UnknowNodeType: " + Name;
                 }
 
                 // A failed read throws here, after the switch. So a failing node raises an
                 // exception instead of returning the value filled in above.
-                Jai_FactoryWrapper.ThrowFactoryException(myRetValue);
+                Jai_FactoryWrapper.ThrowFactoryException(myError);
                 return myRetVal;
             }
 
             set
             {
                 // Stays Success for types not handled below, so writing to them is a silent no-op.
-                EFactoryError myRetValue = EFactoryError.Success;
+                EFactoryError myError = EFactoryError.Success;
 
                 // Create a buffer to hold the value
                 // Only used for registerbased features
@@ -1273,11 +1267,11 @@ namespace SyviRel
                             {
                                 if (value is string)
                                 {
-                                    myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, (string)value);
+                                    myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, (string)value);
                                 }
                                 else
                                 {
-                                    myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
+                                    myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
                                 }
                             }
                             break;
@@ -1290,13 +1284,13 @@ namespace SyviRel
                                 {
                                     // Reading EnumValues here refreshes the entry list before
                                     // matching.
-                                    IEnumValue[] ees = this.EnumValues;
-                                    for (int i = 0; i < ees.Length; i++)
+                                    IEnumValue[] enumValues = this.EnumValues;
+                                    for (int i = 0; i < enumValues.Length; i++)
                                     {
-                                        IEnumValue em = ees[i];
-                                        if (em.Name.Equals(value) || em.DisplayName.Equals(value))
+                                        IEnumValue enumValue = enumValues[i];
+                                        if (enumValue.Name.Equals(value) || enumValue.DisplayName.Equals(value))
                                         {
-                                            myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, em.Value);
+                                            myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, enumValue.Value);
                                             break;
                                         }
                                     }
@@ -1305,13 +1299,13 @@ namespace SyviRel
                                 {
                                     if (value is IEnumValue)
                                     {
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, true, ((IEnumValue)(value)).Value);
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, true, ((IEnumValue)(value)).Value);
                                     }
                                     else
                                     {
                                         // Any other value must be convertible to Int64, otherwise
                                         // Convert throws.
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, true, Convert.ToInt64(value));
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, true, Convert.ToInt64(value));
                                     }
                                 }
                             }
@@ -1337,14 +1331,14 @@ namespace SyviRel
                                 // Writes the smaller of the register length and the bytes of the
                                 // array. For example, a register of 8 bytes with an array of 3
                                 // elements gives min(8, 24) = 8 bytes.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
                                 gchandle.Free();
                             }
                             break;
                         case EConfNodeType.IRegister:
 
                             myLength = Convert.ToUInt64(Length);
-                            Byte[] barray = value as Byte[];
+                            Byte[] byteArray = value as Byte[];
                             if (IsWritable)
                             {
                                 GCHandle gchandle = GCHandle.Alloc(value, GCHandleType.Pinned);
@@ -1352,7 +1346,7 @@ namespace SyviRel
                                 // Writes the smaller of the register length and the byte count.
                                 // For example, a 16-byte register with a 4-byte array writes 4
                                 // bytes.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(barray.Length)));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(byteArray.Length)));
                                 gchandle.Free();
                             }
 
@@ -1362,25 +1356,25 @@ namespace SyviRel
                             {
                                 // The value is parsed from its string form using the current
                                 // culture, so the decimal separator depends on the locale.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueDouble(NodeHandle, false, Double.Parse(value.ToString()));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueDouble(NodeHandle, false, Double.Parse(value.ToString()));
                             }
                             break;
                         case EConfNodeType.IFloatReg:
                             myLength = Convert.ToUInt64(Length);
-                            double[] dobArray = value as double[];
+                            double[] doubleArray = value as double[];
                             if (IsWritable)
                             {
-                                Byte[] registerBytes = new Byte[dobArray.Length * RegisterElementSize(myLength)];
-                                for (int i = 0; i < dobArray.Length; i++)
+                                Byte[] registerBytes = new Byte[doubleArray.Length * RegisterElementSize(myLength)];
+                                for (int i = 0; i < doubleArray.Length; i++)
                                 {
-                                    Array.Copy(RegisterElementSize(myLength) == 8 ? BitConverter.GetBytes(dobArray[i]) : BitConverter.GetBytes((float)dobArray[i]), 0, registerBytes, i * RegisterElementSize(myLength), RegisterElementSize(myLength));
+                                    Array.Copy(RegisterElementSize(myLength) == 8 ? BitConverter.GetBytes(doubleArray[i]) : BitConverter.GetBytes((float)doubleArray[i]), 0, registerBytes, i * RegisterElementSize(myLength), RegisterElementSize(myLength));
                                 }
                                 SwapRegisterElements(registerBytes, myLength);
                                 GCHandle gchandle = GCHandle.Alloc(registerBytes, GCHandleType.Pinned);
                                 myBuffPointer = gchandle.AddrOfPinnedObject();
                                 // Same rule as for integer registers: the smaller of the register
                                 // length and the bytes of the array.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueRegister(NodeHandle, myBuffPointer, Math.Min(myLength, Convert.ToUInt64(registerBytes.Length)));
                                 gchandle.Free();
                             }
 
@@ -1388,12 +1382,12 @@ namespace SyviRel
                         case EConfNodeType.IIntKey:
                             if (IsWritable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
                             }
                             break;
                         case EConfNodeType.IStringReg:
                             // A non-string value makes the cast throw InvalidCastException.
-                            if (IsWritable) myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, (string)value);
+                            if (IsWritable) myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, (string)value);
                             break;
                         case EConfNodeType.IBoolean:
                             if (IsWritable)
@@ -1402,11 +1396,11 @@ namespace SyviRel
                                 {
                                     if ((bool)value)
                                     {
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "1");
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "1");
                                     }
                                     else
                                     {
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "0");
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "0");
                                     }
                                 }
                                 else
@@ -1415,11 +1409,11 @@ namespace SyviRel
                                     // writes "1", and any other number writes "0".
                                     if (Convert.ToInt64(value) == 1)
                                     {
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "1");
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "1");
                                     }
                                     else
                                     {
-                                        myRetValue = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "0");
+                                        myError = Jai_FactoryWrapper.J_Node_SetValueString(NodeHandle, false, "0");
                                     }
                                 }
                             }
@@ -1427,31 +1421,31 @@ namespace SyviRel
                         case EConfNodeType.ICommand:
                             // The value itself is ignored. Any write to a writable command node
                             // executes it.
-                            if (IsWritable) myRetValue = Jai_FactoryWrapper.J_Node_ExecuteCommand(NodeHandle);
+                            if (IsWritable) myError = Jai_FactoryWrapper.J_Node_ExecuteCommand(NodeHandle);
                             break;
                         case EConfNodeType.IConverter:
                             if (IsWritable)
                             {
                                 // Requires a boxed double. Any other boxed type, for example an
                                 // int or a string, throws InvalidCastException.
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueDouble(NodeHandle, false, (double)value);
+                                myError = Jai_FactoryWrapper.J_Node_SetValueDouble(NodeHandle, false, (double)value);
                             }
                             break;
                         case EConfNodeType.IIntConverter:
                             if (IsWritable)
                             {
-                                myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
+                                myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, Int64.Parse(value.ToString()));
                             }
                             break;
                         case EConfNodeType.ISelector:
                             // Requires a boxed Int64. A boxed int throws InvalidCastException.
-                            if (IsWritable) myRetValue = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, (Int64)value);
+                            if (IsWritable) myError = Jai_FactoryWrapper.J_Node_SetValueInt64(NodeHandle, false, (Int64)value);
                             break;
 
                     }
                 }
                 // A failed write throws here. _CachedValue has already been updated by then.
-                Jai_FactoryWrapper.ThrowFactoryException(myRetValue);
+                Jai_FactoryWrapper.ThrowFactoryException(myError);
             }
         }
 
@@ -1551,7 +1545,7 @@ namespace SyviRel
         {
             private string myName;
             private string myDisplayName;
-            private string myDiscription;
+            private string myDescription;
             private Int64 myValue;
 
             [Description("Name of the IEnumEntry node"), DisplayName("GenICam Name")]
@@ -1567,7 +1561,7 @@ namespace SyviRel
             [Description("Description of the IEnumEntry node"), DisplayName("Description")]
             public string Description
             {
-                get { return myDiscription; }
+                get { return myDescription; }
             }
             [Description("Integer value of the IEnumEntry node"), DisplayName("Value")]
             public Int64 Value
@@ -1621,7 +1615,7 @@ namespace SyviRel
             {
                 myName = Name;
                 myDisplayName = DisplayName;
-                myDiscription = Description;
+                myDescription = Description;
                 myValue = Value;
                 myAccessMode = AccessMode;
             }
