@@ -1,7 +1,7 @@
 namespace SyviRel
 {
     /// <summary>
-    /// Average Conter.
+    /// Average counter.
     /// </summary>
     internal class AverageCounter
     {

@@ -341,17 +341,17 @@ namespace SyviRel
 			int nAckBufferSize = (int)NumOfAcksExpected * Marshal.SizeOf( typeof( Jai_FactoryWrapper.ActionCommandAck ) );
 
 			// Create two buffers.  One byte array is used by the interop runtime after function exit, so it can't be returned in a struct.
-			byte[] m_ByteBufer = new byte[nAckBufferSize];
+			byte[] ackBuffer = new byte[nAckBufferSize];
 			// The buffer is pinned so the native call can write into it at a fixed address. It is
 			// freed whatever the result.
-			GCHandle hBuffer = GCHandle.Alloc( m_ByteBufer, GCHandleType.Pinned );
+			GCHandle hBuffer = GCHandle.Alloc( ackBuffer, GCHandleType.Pinned );
 
 			Jai_FactoryWrapper.EFactoryError error = Jai_FactoryWrapper.J_Factory_SendActionCommand( FactoryHandle, DeviceKey, GroupKey, GroupMask, hBuffer.AddrOfPinnedObject(), ref NumOfAcksReceived );
 			if ( error == Jai_FactoryWrapper.EFactoryError.Success )
 			{
 				// The array is replaced only on success, and it is sized to the acks received,
 				// which may be fewer than expected.
-				AckBufferArray = new Jai_FactoryWrapper.ActionCommandAck[(uint)NumOfAcksReceived];
+				AckBufferArray = new Jai_FactoryWrapper.ActionCommandAck[NumOfAcksReceived];
 
 				// Copy the structs to an array we can send back to the caller 
 				// Unmarshal each struct in the buffer

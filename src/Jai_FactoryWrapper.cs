@@ -671,13 +671,13 @@ namespace SyviRel
                     // The bytes are counted up to the first zero, so the string stops at the
                     // native terminator. A buffer with no zero yields all 1024 bytes. The bytes
                     // are decoded as ASCII, so any byte above 127 becomes '?'.
-                    int   NumNullChars = 0;
+                    int   NumChars = 0;
                     foreach (byte b in _Description)
                     {
                         if (b == '\0') break;
-                        ++NumNullChars;
+                        ++NumChars;
                     }
-                    return System.Text.Encoding.ASCII.GetString(_Description, 0, NumNullChars);
+                    return System.Text.Encoding.ASCII.GetString(_Description, 0, NumChars);
                 }
             }
             public string NodeName
@@ -686,13 +686,13 @@ namespace SyviRel
                 {
                     // Same terminator scan as Description, bounded by the 128-byte node name
                     // buffer.
-                    int NumNullChars = 0;
+                    int NumChars = 0;
                     foreach (byte b in _NodeName)
                     {
                         if (b == '\0') break;
-                        ++NumNullChars;
+                        ++NumChars;
                     }
-                    return System.Text.Encoding.ASCII.GetString(_NodeName, 0, NumNullChars);
+                    return System.Text.Encoding.ASCII.GetString(_NodeName, 0, NumChars);
                 }
             }
         };
