@@ -107,15 +107,15 @@ namespace SyviRel
 
                 _ConfigVersionGuid = InfoStringBuffer.ToString();
 
-                IntPtr pixelFormat;
+                IntPtr pixelFormatNode;
 
                 // A missing PixelFormat node counts as a non-Bayer camera. If the node exists but
                 // its string cannot be read, _IsBayerCamera keeps whatever value it had before.
-                error = Jai_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, "PixelFormat", out pixelFormat);
+                error = Jai_FactoryWrapper.J_Camera_GetNodeByName(CameraHandle, "PixelFormat", out pixelFormatNode);
                 if (error == Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     BufferSize = (uint)InfoStringBuffer.Capacity;
-                    error = Jai_FactoryWrapper.J_Node_GetValueString(pixelFormat, false, InfoStringBuffer, ref BufferSize);
+                    error = Jai_FactoryWrapper.J_Node_GetValueString(pixelFormatNode, false, InfoStringBuffer, ref BufferSize);
                     if (error == Jai_FactoryWrapper.EFactoryError.Success)
                     {
                         //Determine if this camera is a Bayer camera
@@ -147,13 +147,13 @@ namespace SyviRel
                 // must be freed whether or not the read succeeds, which the Free below does.
                 GCHandle FreqHandle = GCHandle.Alloc(FreqBytes, GCHandleType.Pinned);
                 IntPtr FreqData = FreqHandle.AddrOfPinnedObject();
-                UInt32 Bytes = 8;
+                UInt32 readLength = 8;
 
                 // The 8 bytes are read as one Int64 and their byte order is reversed with
                 // HostToNetworkOrder, which turns the device's big-endian order into host order on
                 // a little-endian machine. If the read fails, _TickFrequency keeps its previous
                 // value.
-                if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle, 0x093C, FreqData, ref Bytes) == Jai_FactoryWrapper.EFactoryError.Success)
+                if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle, 0x093C, FreqData, ref readLength) == Jai_FactoryWrapper.EFactoryError.Success)
                     _TickFrequency = System.Convert.ToUInt64(System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt64(FreqData)));
 
                 FreqHandle.Free();
@@ -161,16 +161,16 @@ namespace SyviRel
                 Byte[] DeviceClassBytes = new Byte[4];
                 GCHandle DeviceClassHandle = GCHandle.Alloc(DeviceClassBytes, GCHandleType.Pinned);
                 IntPtr DeviceClassData = DeviceClassHandle.AddrOfPinnedObject();
-                Bytes = 4;
+                readLength = 4;
 
-                if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle, 0x0004, DeviceClassData, ref Bytes) == Jai_FactoryWrapper.EFactoryError.Success)
+                if (Jai_FactoryWrapper.J_Camera_ReadData(CameraHandle, 0x0004, DeviceClassData, ref readLength) == Jai_FactoryWrapper.EFactoryError.Success)
                 {
                     // The 32-bit word is byte-swapped in the same way. Bits 1 and 2 then give the
                     // device class. For example, a swapped value of 0x00000006 gives (6 >> 1) & 3
                     // = 3.
-                    int dc = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(DeviceClassData));
-                    dc = (dc >> 1) & 3;
-                    _DeviceClass = (EDeviceClass)dc;
+                    int deviceClass = System.Net.IPAddress.HostToNetworkOrder(Marshal.ReadInt32(DeviceClassData));
+                    deviceClass = (deviceClass >> 1) & 3;
+                    _DeviceClass = (EDeviceClass)deviceClass;
                 }
 
                 DeviceClassHandle.Free();

@@ -113,10 +113,6 @@ namespace SyviRel
 
         #endregion
 
-        #region GigE Vision Related
-
-        #endregion
-
         Jai_FactoryWrapper.EAcqStartFlags _AcquisitionStartFlag =
             Jai_FactoryWrapper.EAcqStartFlags.NEXT_IMAGE;
 
